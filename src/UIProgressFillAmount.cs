@@ -1,0 +1,96 @@
+using LuaInterface;
+using UnityEngine;
+
+/// <summary>
+/// Tweens a progress bar toward a target over a given time, then calls an optional Lua function and
+/// disables itself.
+/// </summary>
+[RequireComponent(typeof(UIProgressBar))]
+public class UIProgressFillAmount : MonoBehaviour
+{
+    public bool isAlwaysForward = false; // 如果总是向前移动 则是fromValue和toValue各围绕边缘各走一半
+
+    private float duration = 1f;
+    private float maxDuration = 0f;
+    private float toValue;
+    private float fromValue;
+    private UIProgressBar progress;
+    private LuaFunction func;
+
+    void Awake()
+    {
+        progress = GetComponent<UIProgressBar>();
+        enabled = false;
+    }
+
+    public void Play(float time,float toValue, bool isBegin)
+    {
+        enabled = true;
+        duration = 0;
+        maxDuration = time;
+        // Without isBegin the tween continues from the last reached value.
+        if(isBegin)
+            fromValue = 0f;
+        this.toValue = Mathf.Clamp(toValue, 0f, 1f);
+    }
+
+    public void SetLuaFunc(LuaFunction func)
+    {
+        this.func = func;
+    }
+
+    public void Stop()
+    {
+        fromValue = 0f;
+        toValue = 0f;
+        maxDuration = 0f;
+        duration = 0f;
+        func = null;
+    }
+
+    public float GetFillAmount()
+    {
+        return progress.value;
+    }
+
+    void Update()
+    {
+        duration += Time.deltaTime;
+        if (duration < maxDuration && fromValue != toValue)
+        {
+            if (isAlwaysForward && toValue < fromValue)
+            {
+                // Wraps past full: from 0.8 to 0.2 travels 0.4 through 1.0, back to 0.
+                var temp = (((1f - fromValue) + toValue) * ((float)duration / maxDuration) + fromValue) % 1F;
+                progress.value = temp;
+            }
+            else
+            {
+                var temp = ((toValue - fromValue) * ((float)duration / maxDuration) + fromValue);
+                progress.value = temp;
+            }
+        }
+        else
+        {
+            // This branch also runs at once when the value is already at the target, so the Lua
+            // callback still fires.
+            fromValue = toValue;
+            progress.value = fromValue;
+            duration = 0;
+
+            if(func != null)
+                func.Call();
+
+            enabled = false;
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if(func != null)
+        {
+            func.Dispose();
+            func = null;
+        }
+    }
+}
