@@ -1,6 +1,5 @@
 using UnityEngine;
 using Framework;
-using UnityEngine.UI;
 
 namespace Framework
 {

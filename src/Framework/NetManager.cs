@@ -35,17 +35,17 @@ namespace Framework
                 if (host_.StartsWith("ws://") || host_.StartsWith("wss://"))
                 {
                     //WebSocket 客户端
-                    if (!(socket_ is WebSocketClient))
+                    if (!(socket_ is WebSocketTransport))
                     {
-                        socket_ = new WebSocketClient(OnSocketEvent);
+                        socket_ = new WebSocketTransport(OnSocketEvent);
                     }
                 }
                 else
                 {
                     //TCP 客户端
-                    if (!(socket_ is TcpSocketClient))
+                    if (!(socket_ is TcpSocket))
                     {
-                        socket_ = new TcpSocketClient(OnSocketEvent);
+                        socket_ = new TcpSocket(OnSocketEvent);
                     }
                 }
             }
@@ -73,7 +73,7 @@ namespace Framework
                     {
                         _event = mEvents.Dequeue();
                     }
-                    ServiceBehaviour.LuaManager.CallFunction("Network.OnSocket", _event.Key, _event.Value);
+                    ServiceBehaviour.Lua.CallFunction("Network.OnSocket", _event.Key, _event.Value);
                 }
             }
         }
@@ -121,10 +121,10 @@ namespace Framework
         {
             if (socket_ != null)
             {
-                socket_.Send(buffer.ToBytes());
+                socket_.Send(buffer.ToArray());
                 // The buffer is closed after its bytes are sent, so the caller must not reuse it;
                 // with no socket it is left open.
-                buffer.Close();
+                buffer.Close2();
             }
         }
 

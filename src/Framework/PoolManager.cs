@@ -11,7 +11,7 @@ namespace Framework
         // 容器
         Transform _gameObjectPoolContainer;
         // 池子组
-        Dictionary<string, PrefabPool> _objectPools = new Dictionary<string, PrefabPool>();
+        Dictionary<string, ObjectPool> _objectPools = new Dictionary<string, ObjectPool>();
 
         /// <summary>
         /// The container is created lazily under this manager, so every pooled object shares one
@@ -34,16 +34,16 @@ namespace Framework
             }
         }
 
-        public PrefabPool CreatePool(string poolName, int initSize, int maxSize, GameObject prefab)
+        public ObjectPool CreatePool(string poolName, int initSize, int maxSize, GameObject prefab)
         {
-            PrefabPool pool = new PrefabPool(poolName, prefab, initSize, maxSize, GameObjectPoolContainer);
+            ObjectPool pool = new ObjectPool(poolName, prefab, initSize, maxSize, GameObjectPoolContainer);
             // Using the indexer means a second CreatePool with the same name replaces the old pool
             // in the map instead of throwing.
             _objectPools[poolName] = pool;
             return pool;
         }
 
-        public PrefabPool GetPool(string poolName)
+        public ObjectPool GetPool(string poolName)
         {
             if (_objectPools.ContainsKey(poolName))
             {
@@ -58,9 +58,9 @@ namespace Framework
             GameObject spawnedObj = null;
             if (_objectPools.ContainsKey(poolName))
             {
-                PrefabPool pool = _objectPools[poolName];
-                // Spawn returns null both for an unknown pool name and for an empty pool; the two
-                // cases are told apart only by the log level.
+                ObjectPool pool = _objectPools[poolName];
+                // ObjectPool.Spawn grows an empty pool, so null here means no instance could be
+                // made; an unknown pool name is logged as an error below.
                 spawnedObj = pool.Spawn();
                 if (spawnedObj == null)
                 {
@@ -79,8 +79,8 @@ namespace Framework
         {
             if (_objectPools.ContainsKey(poolName))
             {
-                PrefabPool pool = _objectPools[poolName];
-                pool.Despawn(poolName, go);
+                ObjectPool pool = _objectPools[poolName];
+                pool.ReturnObject(poolName, go);
             }
             else
                 Debug.LogWarning("No pool with name: " + poolName);

@@ -109,7 +109,7 @@ namespace Framework
             }
             if (tClip == null || tClip.name != name)
             {
-                tClip = ServiceBehaviour.ResManager.LoadAudioClip(name);
+                tClip = ServiceBehaviour.ResMgr.LoadAudioClip(name);
                 AM_AudioSource.clip = tClip;
             }
             AM_AudioSource.Play();
@@ -137,7 +137,7 @@ namespace Framework
             AudioClip tClip;
             if (!AudioList.TryGetValue(name, out tClip))
             {
-                tClip = ServiceBehaviour.ResManager.LoadAudioClip(name);
+                tClip = ServiceBehaviour.ResMgr.LoadAudioClip(name);
                 AudioList.Add(name, tClip);
             }
 
@@ -147,7 +147,7 @@ namespace Framework
             {
                 //进入这里表示音频未处于Loaded状态，很可能是因为长时间切换到后台，Unity底层卸载了资源。
                 AudioList.Remove(name);
-                tClip = ServiceBehaviour.ResManager.LoadAudioClip(name);
+                tClip = ServiceBehaviour.ResMgr.LoadAudioClip(name);
                 AudioList.Add(name, tClip);
             }
             FX_AudioSource.PlayOneShot(tClip);
@@ -186,7 +186,7 @@ namespace Framework
             AudioClip tClip;
             if (!AudioList.TryGetValue(name, out tClip))
             {
-                tClip = ServiceBehaviour.ResManager.LoadAudioClip(name);
+                tClip = ServiceBehaviour.ResMgr.LoadAudioClip(name);
                 AudioList.Add(name, tClip);
             }
 
@@ -194,7 +194,7 @@ namespace Framework
             {
                 //进入这里表示音频未处于Loaded状态，很可能是因为长时间切换到后台，Unity底层卸载了资源。
                 AudioList.Remove(name);
-                tClip = ServiceBehaviour.ResManager.LoadAudioClip(name);
+                tClip = ServiceBehaviour.ResMgr.LoadAudioClip(name);
                 AudioList.Add(name, tClip);
             }
             // Plays at the world origin on a temporary object that Unity creates, so StopEffect

@@ -1,7 +1,6 @@
 using Framework;
 using Game;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace Framework
 {

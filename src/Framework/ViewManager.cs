@@ -92,7 +92,7 @@ namespace Framework
             // Loading and instantiating are spread over frame ends so a single frame does not do
             // all the work.
             yield return new WaitForEndOfFrame();
-            GameObject prefab = ServiceBehaviour.ResManager.GetPrefab(name);
+            GameObject prefab = ServiceBehaviour.ResMgr.GetPrefab(name);
             yield return new WaitForEndOfFrame();
             // A missing prefab ends the coroutine quietly, so the callback never runs and is never
             // disposed.
@@ -123,7 +123,7 @@ namespace Framework
             try
             {
                 NativeCall.AddSceneData(SceneData.View, name);
-                GameObject prefab = ServiceBehaviour.ResManager.GetPrefab(name);
+                GameObject prefab = ServiceBehaviour.ResMgr.GetPrefab(name);
                 // Any failure, such as a missing prefab or a null parent, is logged and null is
                 // returned instead of throwing.
                 GameObject go = GameObject.Instantiate(prefab) as GameObject;

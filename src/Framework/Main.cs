@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Framework
+{
+    /// <summary>
+    /// Start class, on the first scene's root object.
+    /// </summary>
+    public class Main : MonoBehaviour
+    {
+        void Awake()
+        {
+            AppSystem.Start(gameObject);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Org.BouncyCastle.Crypto.Engines
+{
+    /// <summary>
+    /// The cipher core an engine runs on.
+    /// </summary>
+    public class BlockCipherCore
+    {
+    }
+}
