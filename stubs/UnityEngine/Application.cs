@@ -58,7 +58,7 @@ namespace UnityEngine
             set { dataPath = value; }
         }
 
-        public static string streamingAssetsPath => AppDomain.CurrentDomain.BaseDirectory + "StreamingAssets";
+        public static string streamingAssetsPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");
 
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 
