@@ -44,15 +44,27 @@ namespace LuaInterface
         [DllImport("liblua5.1-cjson.so.0")] public static extern int luaopen_cjson_safe(IntPtr L);
         [DllImport("liblua5.1-lpeg.so.2")] public static extern int luaopen_lpeg(IntPtr L);
         [DllImport("liblua5.1-bitop.so.0")] public static extern int luaopen_bit(IntPtr L);
-        [DllImport("liblua5.1-socket.so.2")] public static extern int luaopen_socket_core(IntPtr L);
+        [DllImport("liblua5.1-socket.so.2", EntryPoint = "luaopen_socket_core")] static extern int socket_core(IntPtr L);
+
+        // Debian's luasocket only returns its table: also put in _LOADED so that require "socket.core" finds it.
+        public static int luaopen_socket_core(IntPtr L)
+        {
+            socket_core(L);
+            return Loaded(L, "socket.core");
+        }
 
         // No lua-protobuf here: an empty pb table, also put in _LOADED so that require "pb" finds it.
         public static int luaopen_pb(IntPtr L)
         {
             lua_createtable(L, 0, 0);
+            return Loaded(L, "pb");
+        }
+
+        static int Loaded(IntPtr L, string name)
+        {
             lua_getfield(L, LuaIndexes.LUA_REGISTRYINDEX, "_LOADED");
             lua_pushvalue(L, -2);
-            lua_setfield(L, -2, "pb");
+            lua_setfield(L, -2, name);
             lua_settop(L, -2);
             return 1;
         }
