@@ -17,7 +17,7 @@ namespace UnityEngine
         public AudioDataLoadState loadState => life == 2 ? AudioDataLoadState.Unloaded : state;
     }
 
-    // Records only: isPlaying follows Play/Stop; one-shot clips are listed in EngineLoop.playedClips.
+    // Records only: isPlaying follows Play/PlayOneShot/Stop; one-shot clips are listed in EngineLoop.playedClips.
     public class AudioSource : Behaviour
     {
         public float volume { get; set; } = 1f;
@@ -32,7 +32,11 @@ namespace UnityEngine
 
         public void Stop() => isPlaying = false;
 
-        public void PlayOneShot(AudioClip clip) => EngineLoop.playedClips.Add(clip.name);
+        public void PlayOneShot(AudioClip clip)
+        {
+            isPlaying = true;
+            EngineLoop.playedClips.Add(clip.name);
+        }
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) => EngineLoop.playedClips.Add(clip.name);
     }
