@@ -108,7 +108,16 @@ namespace Framework
 
         void OnConnectCB(IAsyncResult asr)
         {
-            connection.EndConnect(asr);
+            try
+            {
+                connection.EndConnect(asr);
+            }
+            catch (Exception e)
+            {
+                Logger.LogDebug(e.Message);
+                Read(SocketEvents.Error);
+                return;
+            }
 
             if (connection.Connected)
             {
