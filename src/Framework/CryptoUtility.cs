@@ -65,7 +65,7 @@ namespace Framework
             }
 
             rDel.Clear();
-            decrypted = decrypted.Trim();
+            decrypted = decrypted?.Trim();
             return decrypted;
         }
 
