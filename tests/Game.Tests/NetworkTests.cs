@@ -131,6 +131,16 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void TcpRefusedPortReportsError()
+        {
+            StartNetwork();
+            int port = Port;
+            server.Stop();
+            net.Connect("127.0.0.1", port);
+            Wait("18");
+        }
+
         static NetworkStream AcceptWebSocket(TcpListener server)
         {
             NetworkStream stream = server.AcceptTcpClient().GetStream();
@@ -272,11 +282,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AesDecryptGivesBackWhatAesEncryptGave()
+        public void AesDecryptGivesBackWhatAesEncryptGaveAndLogsAWrongKey()
         {
             string cipher = CryptoUtility.AesEncrypt("cue ball 母球", "0123456789abcdef", "fedcba9876543210");
             Assert.Equal(16, Convert.FromBase64String(cipher).Length);
             Assert.Equal("cue ball 母球", CryptoUtility.AesDecrypt(cipher, "0123456789abcdef", "fedcba9876543210"));
+            Assert.Null(CryptoUtility.AesDecrypt(cipher, "0123456789abcdeX", "fedcba9876543210"));
+            Assert.True(Logged("Error: AES Decrypt Error"));
         }
 
         static byte[] Der(byte tag, params byte[][] parts)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using Framework;
@@ -12,7 +13,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// Base of the tests that run the game: each test gets a fresh engine, a fresh persistent folder (the saved
-    /// PlayerPrefs follow it) and the log; Dispose tears the app down as quitting does.
+    /// PlayerPrefs follow it), English as the device language and the log; Dispose tears the app down as quitting does.
     /// </summary>
     public abstract class AppTest : IDisposable
     {
@@ -23,6 +24,7 @@ namespace Game.Tests
         {
             EngineLoop.Reset();
             typeof(AppSystem).GetField("app_", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
             dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = dataPath;
             Application.logMessageReceived += OnLog;
@@ -68,6 +70,7 @@ namespace Game.Tests
             try
             {
                 Directory.Delete(dataPath, true);
+                File.Delete(dataPath + ".prefs");
             }
             catch (IOException)
             {
