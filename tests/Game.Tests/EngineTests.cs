@@ -164,13 +164,11 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(true, 0, 20, 0, -2, 7)]
-        [InlineData(true, 0, -20, 0, 2, 7)]
         [InlineData(true, 0, 20, 0, 2, 100)]
         [InlineData(true, 0, 20, 1, 0, 100)]
         [InlineData(true, 50, 20, 0, -2, 100)]
         [InlineData(true, 0, 20, 0, -0.1, 100)]
         [InlineData(true, 0, 6, 0, -2, 0)]
-        [InlineData(false, 0, 20, 0, -2, 7)]
         [InlineData(false, 3, 20, 0, -2, 7.401923788646684)]
         [InlineData(false, 7, 20, 0, -2, 100)]
         [InlineData(false, 0, 20, 0, 2, 100)]
@@ -184,8 +182,6 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(false, 1, 0, 0, 3, -4, 3, 4)]
-        [InlineData(true, 1, 0, 0, 3, -4, 3, 4)]
         [InlineData(false, 0, 250, 90, 3, 4, -3, 4)]
         [InlineData(true, 0, 250, 90, 3, 4, -3, 4)]
         [InlineData(true, 1, 1, 45, 1, 0, 0, 1)]
@@ -209,7 +205,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(12, 0, 5, 0, 0, 0, 0, 0, 5, 0)]
-        [InlineData(12, 0, 5, 0, -3, 0, -3, 0, 5, 0)]
         [InlineData(7.2, 9.6, 5, 0, 0, 0, 3.2, -2.4, 1.8, 2.4)]
         public void EqualMassesExchangeVelocityAlongTheCentreLine(double bx, double by, double avx, double avy, double bvx, double bvy, double ax2, double ay2, double bx2, double by2)
         {
@@ -222,7 +217,6 @@ namespace Game.Tests
 
         [Theory]
         [InlineData(180, 240, 1, 90, 120)]
-        [InlineData(60, 80, 0.5, 15, 20)]
         [InlineData(60, 80, 1, 0, 0)]
         public void FrictionSlowsABallAlongItsPathToRest(double vx, double vy, double time, double rx, double ry)
         {

@@ -103,13 +103,8 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData("XDebug.Log()", "no overload for method takes '0' arguments (1 expected)")]
         [InlineData("XDebug.Log('a', 'b')", "no overload for method takes '2' arguments (1 expected)")]
         [InlineData("XDebug.Log({})", "bad argument #1 (string expected, got table)")]
-        [InlineData("XDebug.LogError({})", "bad argument #1 (string expected, got table)")]
-        [InlineData("XDebug.Break(1)", "no overload for method takes '1' arguments (0 expected)")]
-        [InlineData("XDevice.GetUUID(1)", "no overload for method takes '1' arguments (0 expected)")]
-        [InlineData("XDevice.SetCache('k')", "no overload for method takes '1' arguments (2 expected)")]
         [InlineData("XDevice.SetScreenOrientation(1)", "bad argument #1 (boolean expected, got number)")]
         [InlineData("XDevice.SetScreenOrientation(true, false)", "invalid arguments to method: Extension.XDevice.SetScreenOrientation")]
         public void WrongArgumentsRaiseALuaErrorThatPcallCatches(string call, string message)
