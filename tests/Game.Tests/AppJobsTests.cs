@@ -27,23 +27,26 @@ namespace Game.Tests
         }
 
         [Theory]
-        [InlineData(224, true, false)]
-        [InlineData(223, true, true)]
-        [InlineData(224, false, true)]
-        public void SecondStartExtractsOnlyWhenVersionOrManifestIsMissing(int remembered, bool manifest, bool extracts)
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SecondStartSkipsExtractionUnlessTheManifestIsMissing(bool manifest)
         {
-            ZipFile.ExtractToDirectory(Path.Combine(Application.streamingAssetsPath, "assets.data"), dataPath);
+            StartApp();
+            ResetEngine();
             if (!manifest)
             {
                 File.Delete(Path.Combine(dataPath, "assets.txt"));
             }
             string marker = Path.Combine(dataPath, "marker");
             File.WriteAllText(marker, "");
-            PlayerPrefs.SetInt("com.solmedex.balls", remembered);
+            lock (logs)
+            {
+                logs.Clear();
+            }
 
             Assert.Equal("Checking for update...", StartApp().text);
             Assert.True(Logged("Log: Version 1.0.0"));
-            Assert.Equal(!extracts, File.Exists(marker));
+            Assert.Equal(manifest, File.Exists(marker));
         }
 
         [Fact]

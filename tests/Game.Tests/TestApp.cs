@@ -22,12 +22,20 @@ namespace Game.Tests
 
         protected AppTest()
         {
-            EngineLoop.Reset();
-            typeof(AppSystem).GetField("app_", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ResetEngine();
             CultureInfo.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
             dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
             Application.persistentDataPath = dataPath;
             Application.logMessageReceived += OnLog;
+        }
+
+        /// <summary>
+        /// Destroys every object, as quitting does, and forgets the app so that the next start builds a new one.
+        /// </summary>
+        protected static void ResetEngine()
+        {
+            EngineLoop.Reset();
+            typeof(AppSystem).GetField("app_", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         void OnLog(string condition, string stackTrace, LogType type)
