@@ -33,11 +33,5 @@ namespace Framework
             sceneData_[type] = name;
             Extension.Logger.LogDebug("Scene data " + type + ": " + name);
         }
-
-        public static string GetSceneData(SceneData type)
-        {
-            string name;
-            return sceneData_.TryGetValue(type, out name) ? name : null;
-        }
     }
 }
