@@ -196,10 +196,10 @@ namespace Game.Tests
             Assert.True(Logged("Log: key 27"));
 
             EngineLoop.SendApplicationPause(true);
-            Assert.Equal("Pause", NativeCall.GetSceneData(SceneData.Home));
+            Assert.True(Logged("Log: Scene data Home: Pause"));
             Assert.True(Logged("Log: paused"));
             EngineLoop.SendApplicationPause(false);
-            Assert.Equal("Resume", NativeCall.GetSceneData(SceneData.Home));
+            Assert.True(Logged("Log: Scene data Home: Resume"));
             Assert.True(Logged("Log: resumed"));
 
             LuaFunction held = lua.DoString<LuaFunction>("return function() end");
