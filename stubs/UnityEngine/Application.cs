@@ -168,12 +168,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static void DeleteAll()
-        {
-            Values.Clear();
-            Save();
-        }
-
         static void Set(string key, object value)
         {
             Values[key] = value;
