@@ -148,23 +148,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PooledObjectsAreSpawnedReturnedAndReused()
-        {
-            StartWithBundles();
-            GameManager game = Manager<GameManager>();
-            GameObject table = new GameObject("Table");
-            game.CreatePool("balls", 1, 5, "a");
-            GameObject ball = game.SpawnFromPool("balls", table);
-            Assert.Same(table.transform, ball.transform.parent);
-            Assert.True(ball.activeInHierarchy);
-
-            game.ReturnToPool("balls", ball);
-            Assert.False(ball.activeSelf);
-            Assert.NotSame(table.transform, ball.transform.parent);
-            Assert.Same(ball, game.SpawnFromPool("balls", table));
-        }
-
-        [Fact]
         public void SoundPlaysMusicAndEffectsFromTheirBundles()
         {
             StartWithBundles();
@@ -322,7 +305,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void PoolsGrowWhenEmptyAndUnknownNamesAreLogged()
+        public void PoolsGrowWhenEmptyReuseReturnedObjectsAndLogUnknownNames()
         {
             StartWithBundles();
             GameManager game = Manager<GameManager>();
@@ -332,6 +315,13 @@ namespace Game.Tests
             GameObject second = game.SpawnFromPool("balls", table);
             Assert.NotSame(first, second);
             Assert.Equal(2, table.transform.childCount);
+            Assert.Same(table.transform, first.transform.parent);
+            Assert.True(first.activeInHierarchy);
+
+            game.ReturnToPool("balls", first);
+            Assert.False(first.activeSelf);
+            Assert.NotSame(table.transform, first.transform.parent);
+            Assert.Same(first, game.SpawnFromPool("balls", table));
 
             Assert.Null(Manager<PoolManager>().Spawn("nope"));
             Assert.True(Logged("Error: Invalid pool name: nope"));
