@@ -9,6 +9,10 @@ namespace Framework
     {
         void Awake()
         {
+            if (AppConfig.DebugModel)
+            {
+                UIDebugView.Create();
+            }
             AppSystem.Start(gameObject);
         }
     }

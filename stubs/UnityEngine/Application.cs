@@ -97,7 +97,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
+        // A development build unless the host says otherwise.
+        public static bool isDebugBuild { get; set; } = true;
 
         public static void Log(object message) => Write(message, LogType.Log);
 

@@ -16,6 +16,8 @@ namespace UnityEngine
         // Stand-in records: Application.Quit was asked; clips given to PlayOneShot/PlayClipAtPoint.
         public static bool quitRequested;
         public static readonly List<string> playedClips = new List<string>();
+        // Stand-in record: the texts the last OnGUI drew.
+        public static readonly List<string> guiTexts = new List<string>();
 
         internal static int frameCount;
         internal static double time;
@@ -89,6 +91,7 @@ namespace UnityEngine
             Phase("LateUpdate");
             guiClick = click;
             click = null;
+            guiTexts.Clear();
             Phase("OnGUI");
             guiClick = null;
             inEndOfFrame = true;

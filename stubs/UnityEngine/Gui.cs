@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine (IMGUI: GUI, GUILayout, GUIStyle): a plain replacement so the game's scripts run outside Unity; nothing is drawn.
+// Stand-in for Unity's UnityEngine (IMGUI: GUI, GUILayout, GUIStyle): a plain replacement so the game's scripts run outside Unity;
+// nothing is drawn, the texts of this frame's windows, buttons, labels and fields are recorded (EngineLoop.guiTexts).
 namespace UnityEngine
 {
     public enum FontStyle
@@ -20,6 +21,7 @@ namespace UnityEngine
         // The window's function runs once; the rect comes back unchanged.
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
+            EngineLoop.guiTexts.Add(text);
             func(id);
             return clientRect;
         }
@@ -65,6 +67,7 @@ namespace UnityEngine
         // True once for the text given to EngineLoop.ClickButton.
         public static bool Button(string text, params GUILayoutOption[] options)
         {
+            EngineLoop.guiTexts.Add(text);
             if (text == null || text != EngineLoop.guiClick)
             {
                 return false;
@@ -111,14 +114,18 @@ namespace UnityEngine
         {
         }
 
-        public static void Label(string text, params GUILayoutOption[] options)
+        public static void Label(string text, params GUILayoutOption[] options) => EngineLoop.guiTexts.Add(text);
+
+        public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) => Label(text, text);
+
+        public static string TextField(string text, params GUILayoutOption[] options) => Label(text, text);
+
+        public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => Label(text, value);
+
+        static T Label<T>(string text, T value)
         {
+            EngineLoop.guiTexts.Add(text);
+            return value;
         }
-
-        public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) => text;
-
-        public static string TextField(string text, params GUILayoutOption[] options) => text;
-
-        public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => value;
     }
 }
