@@ -777,10 +777,10 @@ namespace Extension
             tarSprite.atlas = sourceSprite.atlas;
             tarSprite.spriteName = sourceSprite.spriteName;
             tarSprite.MakePixelPerfect();
-            target.transform.position = from;
             // Passing true completes any earlier throw at once, so its completion callback (sound
             // and animation) still fires before this throw starts.
             target.transform.DOKill(true);
+            target.transform.position = from;
             GameObjectExtensions.SetAlpha(target, 1f);
             // The prop name is the part after the first underscore. The sprite name must contain
             // '_' or this throws. The same name selects the animation frames and the sound key
@@ -881,12 +881,12 @@ namespace Extension
             // the explosion 0.07 units above `to`.
             var pos = to;
             pos.y += 0.17f;
-            var tweener = target.transform.DOMove(pos, 0.6f);
             var tarTran = target.transform;
             // Snap is off in flight so the shrinking scale is not overwritten by the sprite's own
             // size. It is switched back on before the impact frames.
             tarAnim.Snap = false;
             tarTran.DOScale(new Vector3(0.6f, 0.6f, 0.6f), 0.6f);
+            var tweener = target.transform.DOMove(pos, 0.6f);
             var prefix = "rocket";
             tarAnim.namePrefix = prefix;
             tweener.OnComplete(() =>
