@@ -50,9 +50,10 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        public void Play(string stateName)
-        {
-        }
+        // Stand-in record: the state it was last told to play.
+        public string playedState;
+
+        public void Play(string stateName) => playedState = stateName;
     }
 
     public class ParticleSystem : Component
