@@ -293,12 +293,13 @@ namespace Game.Tests
             Assert.Single(logs, "Log: splat again");
 
             var rocket = Animated("Rocket", atlas);
-            AimRocketAnimation(rocket, source, Vector3.zero, Vector3.one);
+            var low = new Vector3(1, -1, 0);
+            AimRocketAnimation(rocket, source, Vector3.zero, low);
             EngineLoop.Run(1.3f);
-            Assert.Equal(315f, rocket.transform.eulerAngles.z, 2);
-            FlyRocketTo(rocket, Vector3.one, Lua("'boom'"));
+            Assert.Equal(225f, rocket.transform.eulerAngles.z, 2);
+            FlyRocketTo(rocket, low, Lua("'boom'"));
             EngineLoop.Run(0.65f);
-            Near(new Vector3(1, 1.07f, 1), rocket.transform.position);
+            Near(new Vector3(1, -0.93f, 0), rocket.transform.position);
             Near(Vector3.one, rocket.transform.localScale);
             Near(Vector3.zero, rocket.transform.eulerAngles);
             EngineLoop.Run(0.3f);
