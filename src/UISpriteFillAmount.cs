@@ -35,9 +35,7 @@ public class UISpriteFillAmount : MonoBehaviour
         if (value < 1)
         {
             rate += Time.deltaTime; //累计时间
-            // The elapsed total is added to the running value every frame, so progress speeds up
-            // rather than staying linear in time.
-            value = rate / duration + value;    //以时间计数进度条进度
+            value += Time.deltaTime / duration;    //以时间计数进度条进度
             uiSprite.fillAmount = value;
         }
         else
