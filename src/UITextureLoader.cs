@@ -131,14 +131,14 @@ public class UITextureLoader : MonoBehaviour
             return;
         }
 
-        Texture tex = GetCache(url);
+        Texture tex = loader.GetCache(url);
         if (tex != null)
         {
             if (loader != null)
             {
                 loader.imageRender.mainTexture = tex;
             }
-            OnComplete(url, true);
+            loader.OnComplete(url, true);
             return;
         }
 
