@@ -48,10 +48,14 @@ namespace UnityEngine
         public void SetPosition(int index, Vector3 position) => points[index] = position;
     }
 
+    // Records the state it was last told to play.
     public class Animator : Behaviour
     {
+        public string playing { get; private set; }
+
         public void Play(string stateName)
         {
+            playing = stateName;
         }
     }
 
