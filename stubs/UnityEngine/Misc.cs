@@ -48,7 +48,6 @@ namespace UnityEngine
         public void SetPosition(int index, Vector3 position) => points[index] = position;
     }
 
-    // Records the state it was last told to play.
     public class Animator : Behaviour
     {
         // Stand-in record: the state it was last told to play.
