@@ -30,7 +30,9 @@ namespace Game.Tests
 
         static bool Shown(string text) => EngineLoop.guiTexts.Contains(text);
 
-        static string File(string name) => Path.Combine(Application.persistentDataPath, name);
+        static string Persistent(string name) => Path.Combine(Application.persistentDataPath, name);
+
+        static string DayLog => Persistent("logs/log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
 
         // Answers each request line that reaches it through the proxy setting with answer(request line, body).
         void ServeThroughProxy(Func<string, string, string> answer)
@@ -85,10 +87,9 @@ namespace Game.Tests
             Assert.Contains(EngineLoop.guiTexts, t => t.StartsWith("table missing\r\n\r\n"));
             Assert.Contains(EngineLoop.guiTexts, t => t.EndsWith(" Warning] cue chalk low"));
             Assert.True(Shown("Error [1]"));
-            string log = File("logs/log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
-            Assert.True(EngineLoop.RunUntil(() => ReadShared(log).Contains(" E] table missing"), 5f));
-            Assert.Contains(" W] cue chalk low", ReadShared(log));
-            Assert.Contains(" D] Version 1.0.0, support 1.0.0", ReadShared(log));
+            Assert.True(EngineLoop.RunUntil(() => ReadShared(DayLog).Contains(" E] table missing"), 5f));
+            Assert.Contains(" W] cue chalk low", ReadShared(DayLog));
+            Assert.Contains(" D] Version 1.0.0, support 1.0.0", ReadShared(DayLog));
 
             Click("清除日志");
             Assert.True(Shown("Info [0]") && Shown("Warning [0]") && Shown("Error [0]"));
@@ -140,16 +141,16 @@ namespace Game.Tests
             string list = "/lua/Same.lua|1\n/lua/Old.lua|3\n/lua/New.lua|4\n/../outside.txt|5\n";
             ServeThroughProxy((line, body) => line.Contains("/data_v5.txt") ? list : "fetched " + line.Split(' ')[1]);
             StartApp();
-            System.IO.File.WriteAllText(File("files.txt"), "/lua/Same.lua|1\n/lua/Old.lua|2\n");
+            File.WriteAllText(Persistent("files.txt"), "/lua/Same.lua|1\n/lua/Old.lua|2\n");
             Click("展开");
 
             Click("Hotfix");
             Assert.True(EngineLoop.RunUntil(() => Shown("完成2/3"), 10f));
-            Assert.Equal("fetched http://hotfix.example/hotfix/com.solmedex.balls/lua/Old.lua", System.IO.File.ReadAllText(File("lua/Old.lua")));
-            Assert.Equal("fetched http://hotfix.example/hotfix/com.solmedex.balls/lua/New.lua", System.IO.File.ReadAllText(File("lua/New.lua")));
-            Assert.False(System.IO.File.Exists(Path.Combine(Application.persistentDataPath, "../outside.txt")));
+            Assert.Equal("fetched http://hotfix.example/hotfix/com.solmedex.balls/lua/Old.lua", File.ReadAllText(Persistent("lua/Old.lua")));
+            Assert.Equal("fetched http://hotfix.example/hotfix/com.solmedex.balls/lua/New.lua", File.ReadAllText(Persistent("lua/New.lua")));
+            Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "../outside.txt")));
             Assert.True(Logged("Hotfix file outside resource folder: /../outside.txt"));
-            Assert.Equal("/lua/Same.lua|1\n/lua/Old.lua|3\n/lua/New.lua|4\n", System.IO.File.ReadAllText(File("files.txt")));
+            Assert.Equal("/lua/Same.lua|1\n/lua/Old.lua|3\n/lua/New.lua|4\n", File.ReadAllText(Persistent("files.txt")));
             Assert.DoesNotContain("Same.lua", requests);
             Assert.False(EngineLoop.quitRequested);
 
@@ -177,7 +178,7 @@ namespace Game.Tests
             StartApp();
             Debug.Log("before upload");
             Click("展开");
-            Assert.True(EngineLoop.RunUntil(() => ReadShared(File("logs/log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt")).Contains("before upload"), 5f));
+            Assert.True(EngineLoop.RunUntil(() => ReadShared(DayLog).Contains("before upload"), 5f));
             Click("上传日志");
             Assert.True(EngineLoop.RunUntil(() => Shown("stored"), 10f));
             Assert.StartsWith("POST http://hotfix.example:30001/upload/ ", form);
