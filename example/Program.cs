@@ -12,8 +12,9 @@ public static class Program
         LoadingPrinter printer = new LoadingPrinter();
         AppSystem.Instance.AddMessageListener(printer);
         bool ended = EngineLoop.RunUntil(() => printer.shownText == "Checking for update..." || printer.shownText == "Failed to load the game...", 60f);
-        // Lets StartGameApp finish: Lua starts, Version.lua runs and Version.OnVersion logs.
-        EngineLoop.Run(1f);
+        // Runs one second of real time, as a player would: StartGameApp finishes (Lua starts, Version.lua runs and
+        // Version.OnVersion logs) and the debug console's worker writes those lines to its day log.
+        EngineLoop.RunUntil(() => false, 1f);
         EngineLoop.Reset();
         return ended && printer.shownText == "Checking for update..." ? 0 : 1;
     }

@@ -9,11 +9,12 @@ namespace Framework
     {
         void Awake()
         {
+            // The console opens its day log after the start, whose first-start extraction wipes the persistent folder.
+            AppSystem.Start(gameObject);
             if (AppConfig.DebugModel)
             {
                 UIDebugView.Create();
             }
-            AppSystem.Start(gameObject);
         }
     }
 }

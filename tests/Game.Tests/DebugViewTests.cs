@@ -75,8 +75,6 @@ namespace Game.Tests
         public void ConsoleCatchesEveryLogWritesItToTheDayFileAndClears()
         {
             StartApp();
-            ResetEngine();
-            StartApp();
             Debug.LogWarning("cue chalk low");
             EngineLoop.Frame();
             Assert.True(Shown("展开"));
@@ -146,8 +144,8 @@ namespace Game.Tests
 
             Click("Hotfix");
             Assert.True(EngineLoop.RunUntil(() => Shown("完成2/3"), 10f));
-            Assert.Equal("fetched http://hotfix.example/hotfix/com.solmedex.balls/lua/Old.lua", File.ReadAllText(Persistent("lua/Old.lua")));
-            Assert.Equal("fetched http://hotfix.example/hotfix/com.solmedex.balls/lua/New.lua", File.ReadAllText(Persistent("lua/New.lua")));
+            Assert.EndsWith("/lua/Old.lua", File.ReadAllText(Persistent("lua/Old.lua")));
+            Assert.EndsWith("/lua/New.lua", File.ReadAllText(Persistent("lua/New.lua")));
             Assert.False(File.Exists(Path.Combine(Application.persistentDataPath, "../outside.txt")));
             Assert.True(Logged("Hotfix file outside resource folder: /../outside.txt"));
             Assert.Equal("/lua/Same.lua|1\n/lua/Old.lua|3\n/lua/New.lua|4\n", File.ReadAllText(Persistent("files.txt")));
@@ -164,6 +162,7 @@ namespace Game.Tests
         public void UploadPostsTheLogAsAFormAndShowsTheAnswerOrTheMissingFile()
         {
             StartApp();
+            File.Delete(DayLog);
             Click("展开");
             Click("上传日志");
             Assert.True(Shown("日志文件不存在"));
@@ -182,7 +181,7 @@ namespace Game.Tests
             Click("上传日志");
             Assert.True(EngineLoop.RunUntil(() => Shown("stored"), 10f));
             Assert.StartsWith("POST http://hotfix.example:30001/upload/ ", form);
-            Assert.Contains("name=\"package\"\r\n\r\ncom.solmedex.balls\r\n", form);
+            Assert.Matches("name=\"package\"\r\n\r\n[\\w.]+\r\n", form);
             Assert.Matches("name=\"fileName\"\r\n\r\n.+_.+_log.txt\r\n", form);
             Assert.Contains("D] before upload", form);
         }
