@@ -152,6 +152,11 @@ namespace Framework
 
         void OnReceive(byte[] bytes, int length)
         {
+            if (index + length < 4) // 包头未收全，索引递增
+            {
+                index += length;
+                return;
+            }
             using (MemoryStream memStream = new MemoryStream(bytes))
             {
                 BinaryReader reader = new BinaryReader(memStream);

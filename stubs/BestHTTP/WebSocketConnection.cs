@@ -24,7 +24,7 @@ namespace BestHTTP.WebSocket
 
     /// <summary>
     /// Connects and receives on a worker task; every callback is posted to the main thread's next frame.
-    /// After Close() no callback is delivered.
+    /// After Close() only OnClosed is delivered, once the server answers the close.
     /// </summary>
     public class WebSocketConnection
     {
@@ -96,7 +96,7 @@ namespace BestHTTP.WebSocket
                         {
                             await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
                         }
-                        Post(() => OnClosed?.Invoke(this, (ushort)(r.CloseStatus ?? WebSocketCloseStatus.Empty), r.CloseStatusDescription));
+                        EngineLoop.Post(() => OnClosed?.Invoke(this, (ushort)(r.CloseStatus ?? WebSocketCloseStatus.Empty), r.CloseStatusDescription));
                         return;
                     }
                     message.Write(chunk, 0, r.Count);

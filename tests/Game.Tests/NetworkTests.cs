@@ -116,6 +116,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TcpKeepsAHeaderSplitAcrossReads()
+        {
+            StartNetwork();
+            net.Connect("127.0.0.1", Port);
+            using (TcpClient peer = server.AcceptTcpClient())
+            {
+                Wait("17");
+                byte[] a = Pack("YD", 0x48, 0x31);
+                peer.GetStream().Write(a, 0, 2);
+                Thread.Sleep(100);
+                peer.GetStream().Write(a, 2, 4);
+                Wait("17,20");
+                Assert.Equal(a, Received(2));
+            }
+        }
+
+        [Fact]
         public void TcpCloseSocketEndsTheConnection()
         {
             StartNetwork();
@@ -197,9 +214,10 @@ namespace Game.Tests
                 Assert.Equal(b, Received(3));
                 Assert.Equal(c, Received(4));
 
-                WriteFrame(stream, 8, 0x03, 0xE8);
+                net.CloseSocket();
                 ReadFrame(stream, out opcode);
                 Assert.Equal(8, opcode);
+                WriteFrame(stream, 8, 0x03, 0xE8);
                 stream.Close();
                 Wait("17,20,20,20,19");
             }
