@@ -77,17 +77,16 @@ namespace UnityEngine
             DestroyImmediate(this);
         }
 
-        // TextAsset, AssetBundleManifest (lines "bundle: dep dep"), GameObject (an empty asset object) or AudioClip.
+        // TextAsset, AssetBundleManifest (lines "bundle: dep dep"), GameObject or Object (an empty asset object) or AudioClip.
         Object Load(string name, Type type)
         {
-            if (!entries.TryGetValue(name, out byte[] data))
-            {
-                data = entries.FirstOrDefault(e => string.Equals(Path.GetFileNameWithoutExtension(e.Key), name, StringComparison.OrdinalIgnoreCase)).Value;
-            }
+            string key = entries.ContainsKey(name) ? name
+                : entries.Keys.FirstOrDefault(k => string.Equals(Path.GetFileNameWithoutExtension(k), name, StringComparison.OrdinalIgnoreCase));
+            byte[] data = key == null ? null : entries[key];
             Object asset = data == null ? null
                 : type == typeof(TextAsset) ? new TextAsset(TextAsset.Decode(data))
                 : type == typeof(AssetBundleManifest) ? new AssetBundleManifest(TextAsset.Decode(data))
-                : type == typeof(GameObject) ? new GameObject(name) { asset = true }
+                : type == typeof(GameObject) || type == typeof(Object) ? Prefab(name, key, data)
                 : type == typeof(AudioClip) ? new AudioClip() : (Object)null;
             if (asset != null)
             {
@@ -95,6 +94,21 @@ namespace UnityEngine
                 loaded.Add(asset);
             }
             return asset;
+        }
+
+        // Art is a blank placeholder: an entry "<name>.atlas" (lines "sprite x y width height") gives a prefab that
+        // carries a UIAtlas holding those sprites.
+        static GameObject Prefab(string name, string key, byte[] data)
+        {
+            var prefab = new GameObject(name) { asset = true };
+            if (key.EndsWith(".atlas", StringComparison.OrdinalIgnoreCase))
+            {
+                prefab.AddComponent<UIAtlas>().spriteList = TextAsset.Decode(data).Split('\n')
+                    .Select(line => line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Where(f => f.Length == 5)
+                    .Select(f => new UISpriteData { name = f[0], x = int.Parse(f[1]), y = int.Parse(f[2]), width = int.Parse(f[3]), height = int.Parse(f[4]) })
+                    .ToList();
+            }
+            return prefab;
         }
     }
 

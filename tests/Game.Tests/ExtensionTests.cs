@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 using Framework;
 using LuaInterface;
 using UnityEngine;
@@ -132,6 +133,28 @@ namespace Game.Tests
             LoadTextureFromFile(photo.gameObject, dataPath + "/p.png");
             MakeTexturePixelPerfect(photo.gameObject);
             Assert.Equal(new Vector2(64, 32), GetLocalSize(photo.gameObject));
+        }
+
+        [Fact]
+        public void AtlasHelpersTakeTheAtlasFromItsBundle()
+        {
+            StartApp();
+            using (ZipArchive zip = ZipFile.Open(Path.Combine(dataPath, "res", "ui_shop.ass"), ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("ui_shop.atlas").Open()))
+            {
+                writer.Write("shop_gem 0 0 64 48\nshop_coin 64 0 32 32\n");
+            }
+            var go = new GameObject("Gem");
+            var sprite = go.AddComponent<UISprite>();
+            sprite.atlas = Atlas("icon");
+
+            Assert.Equal(new[] { "shop_gem", "shop_coin" }, GetAtlasSpriteNames("ui_shop"));
+            SetSpriteFromAtlas(go, "ui_shop", "shop_gem", true);
+            Assert.Equal("ui_shop", sprite.atlas.name);
+            Assert.Equal(new Vector2(64, 48), GetLocalSize(go));
+            sprite.atlas = Atlas("icon");
+            SetAtlasByName(go, "ui_shop");
+            Assert.Same(Manager<ResManager>().GetPrefab("ui_shop").GetComponent<UIAtlas>(), sprite.atlas);
         }
 
         [Fact]
