@@ -67,15 +67,16 @@ namespace Framework
         //AssetBundle被依赖计数器加1
         private void LoadBundleRecursion(string bundleName)
         {
-            // Dependencies load first and each gets its own reference count, so a bundle shared by
-            // two parents has a count of 2 and survives until both release it.
+            // Dependencies load first and each gets its own reference count on every load, as
+            // UnloadBundleRecursion releases them on every unload, so a bundle shared by two parents
+            // has a count of 2 and survives until both release it.
+            string[] deps = mManifest.GetAllDependencies(bundleName);
+            for (int i = 0, depLen = deps.Length; i < depLen; ++i)
+            {
+                LoadBundleRecursion(deps[i]);
+            }
             if (!mBundles.ContainsKey(bundleName))
             {
-                string[] deps = mManifest.GetAllDependencies(bundleName);
-                for (int i = 0, depLen = deps.Length; i < depLen; ++i)
-                {
-                    LoadBundleRecursion(deps[i]);
-                }
                 string bundlePath = mBundleRoot + bundleName;
                 AssetBundle bundle = AssetBundle.LoadFromFile(bundlePath);
                 mBundles.Add(bundleName, bundle);

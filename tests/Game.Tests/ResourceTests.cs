@@ -208,6 +208,15 @@ namespace Game.Tests
             res.ReleaseAsset("b", true);
             Assert.Equal(AudioDataLoadState.Unloaded, clip.loadState);
             Assert.NotNull(res.GetPrefab("a"));
+
+            // A bundle loaded twice holds its dependency twice, until its second release.
+            clip = res.LoadAsset<AudioClip>("shared");
+            res.ReleaseAsset("shared", true);
+            res.LoadAsset<GameObject>("a");
+            res.ReleaseAsset("a", true);
+            Assert.Equal(AudioDataLoadState.Loaded, clip.loadState);
+            res.ReleaseAsset("a", true);
+            Assert.Equal(AudioDataLoadState.Unloaded, clip.loadState);
         }
 
         [Fact]
