@@ -137,6 +137,10 @@ namespace Game.Tests
             AssertAt(238, 118, ball.position);
             Assert.Equal(-1000 + 1.5 / Math.Sqrt(2), ball.velocity.x, 9);
             Assert.Equal(ball.velocity.x, ball.velocity.y, 9);
+
+            // Passing the corner (250, 125) from outside, it touches it at (256, 125): the tangent is vertical there.
+            hit = CollisionEngine2.findFirstCollisionBall(Ball(256, 131, 0, -10), 1);
+            Assert.Equal(new double[] { 0.6, 0, 6 }, new[] { Math.Round(hit.time, 9), Math.Round(hit.x, 9), hit.y });
         }
 
         [Fact]

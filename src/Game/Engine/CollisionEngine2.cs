@@ -148,11 +148,11 @@ namespace Game.Engine {
                 _hole = _vertex[i] as Number2D;
                 _time = Collision.ballPointCollisionTime(_ball, _hole, _tmpTime);
                 if (_time < _tmpTime) {
-                    double _xDistance = _ball.position.x - _hole.x;
-                    double _yDistance = _hole.y - _ball.position.y;
-                    // x,y are (hole.y - ball.y, ball.x - hole.x), which is perpendicular to the
-                    // corner-to-ball vector. The corner is therefore bounced off like a cushion
-                    // lying along its tangent.
+                    double _xDistance = _ball.position.x + _ball.velocity.x * _time - _hole.x;
+                    double _yDistance = _hole.y - (_ball.position.y + _ball.velocity.y * _time);
+                    // x,y are (hole.y - ball.y, ball.x - hole.x) at the contact point, which is
+                    // perpendicular to the corner-to-ball vector. The corner is therefore bounced
+                    // off like a cushion lying along its tangent.
                     _data = new CollisionData((int)_ball.number, -1, _time, _ball.velocity.modulo, _yDistance, _xDistance);
                     _tmpTime = _time;
                 }
