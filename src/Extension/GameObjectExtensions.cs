@@ -240,7 +240,7 @@ namespace Extension
         public static void ResetLocalTransform(UnityEngine.GameObject go)
         {
             go.transform.localPosition = UnityEngine.Vector3.zero;
-            go.transform.eulerAngles = UnityEngine.Vector3.zero;
+            go.transform.localEulerAngles = UnityEngine.Vector3.zero;
             go.transform.localScale = UnityEngine.Vector3.one;
         }
 

@@ -892,7 +892,7 @@ namespace Extension
             tweener.OnComplete(() =>
             {
                 tarAnim.Snap = true;
-                tarTran.rotation = new Quaternion(0, 0, 0, 0);
+                tarTran.rotation = Quaternion.identity;
                 pos.y -= 0.1f;
                 tarTran.position = pos;
                 tarTran.localScale = Vector3.one;

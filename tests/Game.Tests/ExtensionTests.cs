@@ -56,6 +56,7 @@ namespace Game.Tests
             Assert.False(IsVisibleByZ(ball));
             SetVisibleByZ(ball, true);
             Assert.True(IsVisibleByZ(ball));
+            table.transform.localEulerAngles = new Vector3(0, 0, 30);
             ResetLocalTransform(ball);
             Near(Vector3.zero, GetLocalEulerAngles(ball));
             Near(Vector3.one, GetLocalScale(ball));
