@@ -55,6 +55,7 @@ namespace Framework
                 {
                     func.Call((int)LoadStatus.LoadFail, 0);
                     Extension.Logger.LogError("Download error:" + www.error + ", progress:" + www.progress);
+                    www.Dispose();
                     yield break;
                 }
             }
@@ -68,6 +69,7 @@ namespace Framework
                 }
 
                 File.WriteAllBytes(outfile, www.bytes);
+                www.Dispose();
                 int state = 0;
                 Thread _thread = StartBackgroundWork(delegate ()
                 {
@@ -106,6 +108,7 @@ namespace Framework
             }
             else
             {
+                www.Dispose();
                 func.Call((int)LoadStatus.LoadFail, 0);
             }
         }

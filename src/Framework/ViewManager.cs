@@ -94,10 +94,13 @@ namespace Framework
             yield return new WaitForEndOfFrame();
             GameObject prefab = ServiceBehaviour.ResMgr.GetPrefab(name);
             yield return new WaitForEndOfFrame();
-            // A missing prefab ends the coroutine quietly, so the callback never runs and is never
-            // disposed.
+            // A missing prefab ends the coroutine quietly: the callback never runs and is disposed.
             if (prefab == null)
+            {
+                if (func != null)
+                    func.Dispose();
                 yield break;
+            }
             GameObject go = GameObject.Instantiate(prefab) as GameObject;
             go.name = name;
             go.transform.parent = parent;

@@ -187,9 +187,10 @@ namespace Framework
                         index = tmpIndex;
                     }
                 }
-                else if (packLen < 0)
+                else // 包头错误，丢弃已收数据
                 {
                     Logger.LogError("package error packLength:" + packLen);
+                    index = 0;
                 }
             }
         }

@@ -187,6 +187,12 @@ namespace UnityEngine
 
         public float progress => done ? 1f : length > 0 ? (float)Interlocked.Read(ref read) / length : 0f;
 
+        // Lets go of the downloaded bytes.
+        public void Dispose()
+        {
+            data = null;
+        }
+
         void Download(string url)
         {
             try
