@@ -15,6 +15,7 @@ class UIDragSlotBar : UIBaseDrag
 	
 	private OnDragToStart _callback = null;
 	private int spriteIndex = 1;
+	private bool isDragging = false;
 	
 	private const float perOffset = 12f;
 	private const int maxFrame = 11;
@@ -33,6 +34,7 @@ class UIDragSlotBar : UIBaseDrag
     {
 		startPos = transform.localPosition;
 		nowPos = startPos;
+		isDragging = true;
 	}
 	
 	protected override void OnDrag(Vector2 delta)
@@ -57,6 +59,11 @@ class UIDragSlotBar : UIBaseDrag
 	
 	protected override void OnDragEnd()
     {
+        // A drag ends once, whether released or cut short by disabling the lever.
+        if(!isDragging){
+			return;
+		}
+		isDragging = false;
         // Frame 10 or more, a pull of over 108 units, counts as a full pull.
         if(spriteIndex>=10){
 			_callback(true);

@@ -166,6 +166,11 @@ namespace Game.Tests
             Drag(lever, new Vector2(0f, -54f));
             Assert.Equal("bar_09", sprite.spriteName);
             Assert.Equal(new[] { true, false }, pulls);
+
+            // A drag on a disabled lever ends once, however many drag frames follow.
+            lever.GetComponent<UIDragSlotBar>().isEnable = false;
+            Drag(lever, new Vector2(0f, -30f), new Vector2(0f, -30f));
+            Assert.Equal(new[] { true, false, false }, pulls);
         }
     }
 }
