@@ -151,9 +151,9 @@ public class UIFlowUV : MonoBehaviour
 
     public void Stop()
     {
-        // A zero duration makes the next render end the sweep and fire the callback.
-        nowTime = 0f;
-        uvDuration = 0f;
+        // An endless elapsed time makes the next render end the sweep and fire the callback; the
+        // duration stays for the next Play.
+        nowTime = float.NegativeInfinity;
         CancelInvoke("Play");
     }
 

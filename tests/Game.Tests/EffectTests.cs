@@ -84,6 +84,13 @@ namespace Game.Tests
             Assert.Equal(new[] { 0f, 1f }, new[] { Float(mat, "_IsOpenFlowUV"), sweeps });
             EngineLoop.Run(0.6f);
             Assert.Equal(1f, Float(mat, "_IsOpenFlowUV"));
+
+            flow.Stop();
+            EngineLoop.Frame();
+            Assert.Equal(new[] { 0f, 2f }, new[] { Float(mat, "_IsOpenFlowUV"), sweeps });
+            flow.Play();
+            EngineLoop.Run(0.1f);
+            Assert.Equal(1f, Float(mat, "_IsOpenFlowUV"));
         }
 
         [Fact]
