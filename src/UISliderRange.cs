@@ -69,6 +69,10 @@ public class UISliderRange : MonoBehaviour
         this.minValue = minValue;
         this.maxValue = maxValue;
         this.minPerMoney = minPerMoney;
+        if (this.func != null)
+        {
+            this.func.Dispose();
+        }
         this.func = func;
 
         rangeValue = maxValue - minValue;
@@ -97,7 +101,10 @@ public class UISliderRange : MonoBehaviour
         long money = GetValue();
         if (money < maxValue)
         {
-            lbValue.text = NumberFormatter.FormatMoney(money);
+            if (lbValue != null)
+            {
+                lbValue.text = NumberFormatter.FormatMoney(money);
+            }
             if (goValue != null)
             {
                 GameObjectExtensions.SetVisibleByZ(goValue, true);
@@ -256,11 +263,15 @@ public class UISliderRange : MonoBehaviour
                 // The remaining range above 30 units is spread over indices 21 to 50, that is 30
                 // steps, so index 50 reaches the full range.
                 value = (long)(Mathf.Ceil((((float)(rangeValue - 30 * minPerMoney))) / 30 * (index - 20)) + 30 * minPerMoney + minValue);
-                long remainder = value % minPerMoney;
-                value -= remainder;
-                if (remainder >= minPerMoney / 2)
+                // With a zero minPerMoney there is no multiple to snap to.
+                if (minPerMoney > 0)
                 {
-                    value += minPerMoney;
+                    long remainder = value % minPerMoney;
+                    value -= remainder;
+                    if (remainder >= minPerMoney / 2)
+                    {
+                        value += minPerMoney;
+                    }
                 }
             }
             return value;

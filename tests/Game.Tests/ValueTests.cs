@@ -114,6 +114,12 @@ namespace Game.Tests
             Assert.Equal(100000f, range.lbValue.transform.localPosition.z);
             Assert.True(range.goMax.activeSelf);
             Assert.Equal("Ani_allin", allin.playedState);
+
+            // Without a value label or a minimum step, the top band still gives a value.
+            var bare = new GameObject("Bare").AddComponent<UISliderRange>();
+            bare.SetRange(0, 3000, 0, null);
+            bare.GetComponent<UISlider>().value = 0.5f;
+            Assert.Equal(500, bare.GetValue());
         }
 
         [Theory]
