@@ -152,16 +152,23 @@ public class UITextureLoader : MonoBehaviour
         {
             if (success)
             {
-                // The reply is dropped if this loader has since been asked for a different url. In
-                // that case it is not cached and no callback fires.
-                if (url != loader.imageUrl)
-                {
-                    return;
-                }
                 // The 0x0 size is replaced by LoadImage with the image's real size.
                 Texture2D tex2D = new Texture2D(0, 0, TextureFormat.RGB24, false);
                 tex2D.wrapMode = TextureWrapMode.Clamp;
                 tex2D.LoadImage(data);
+                // If this loader has since been asked for a different url, it gets no texture and no
+                // callback; the reply is only cached, for the loaders queued on the same url, and the
+                // queue moves on.
+                if (url != loader.imageUrl)
+                {
+                    texCache[url] = tex2D;
+                    listLoader.RemoveAll((LoadData d) => { return d.loader == loader && d.url == url; });
+                    if (listLoader.Count > 0)
+                    {
+                        LoadTexture(listLoader[0].url, listLoader[0].loader, false);
+                    }
+                    return;
+                }
 
                 AddCache(url, tex2D);
                 loader.imageRender.mainTexture = tex2D;

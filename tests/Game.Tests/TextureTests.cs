@@ -141,6 +141,11 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => probe.GetTexture() != null));
             Assert.Equal(2, Hits("/drop.png"));
             Assert.Equal(1, Hits("/keep.png"));
+
+            // A loader that switches away leaves its fetch to the loader queued on the same url.
+            UITextureLoader first = Loader(Url("switch.png")), queued = Loader(Url("switch.png"));
+            first.SetImage(Url("other.png"));
+            Assert.True(EngineLoop.RunUntil(() => queued.GetTexture() != null && first.GetTexture() != null));
         }
 
         [Fact]
