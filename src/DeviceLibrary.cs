@@ -214,7 +214,7 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			string into_r = Extension.DeviceInfo.GetAppChannel();
+			string into_r = Extension.DeviceInfo.GetPushToken();
 			LuaInterface.LuaDLL.lua_pushstring(L, into_r);
 			
 			return 1;

@@ -103,7 +103,7 @@ public class UIDebugView : MonoBehaviour
 
     private Color fpsColor = Color.white;
 
-    private bool isStartWrite;
+    private volatile bool isStartWrite;
     private FileStream logStream;
     private StreamWriter logWriter;
     private const string DATE_FORMAT = "yyyyMMdd";
@@ -283,7 +283,7 @@ public class UIDebugView : MonoBehaviour
 
     private Rect CheckResize(Rect rect)
     {
-        if (screenWidth != Screen.width && screenHeight != Screen.height)
+        if (screenWidth != Screen.width || screenHeight != Screen.height)
         {
             if (rect.x / screenWidth > 0.5f)
             {
@@ -1011,10 +1011,13 @@ public class UIDebugView : MonoBehaviour
             {
                 try
                 {
-                    if (logWriter != null)
+                    lock (locker)
                     {
-                        logWriter.WriteLine(msg);
-                        logWriter.Flush();
+                        if (logWriter != null)
+                        {
+                            logWriter.WriteLine(msg);
+                            logWriter.Flush();
+                        }
                     }
                 }
                 catch (Exception e)
@@ -1088,6 +1091,11 @@ public class UIDebugView : MonoBehaviour
                     formData.AddBinaryData("file", data);
                     request.SetForm(formData);
                     request.Send();
+                }
+                else
+                {
+                    isFinish = true;
+                    uploadTip = "上传失败";
                 }
             }
             else

@@ -28,9 +28,11 @@ public class UIProgressFillAmount : MonoBehaviour
         enabled = true;
         duration = 0;
         maxDuration = time;
-        // Without isBegin the tween continues from the last reached value.
+        // Without isBegin the tween continues from the bar's current value.
         if(isBegin)
             fromValue = 0f;
+        else
+            fromValue = progress.value;
         this.toValue = Mathf.Clamp(toValue, 0f, 1f);
     }
 

@@ -68,6 +68,7 @@ public class UIRollingSwapScroll : MonoBehaviour
     public void ResetChildPositions()
     {
         bIsAuto = false;
+        this.CancelInvoke("DoScrollMove");
         index = 0;
         for (int i = 0; i < childCount; i++)
         {

@@ -46,6 +46,14 @@ namespace Extension
             return string.Empty;
         }
 
+        /// <summary>
+        /// Empty: no push service.
+        /// </summary>
+        public static string GetPushToken()
+        {
+            return string.Empty;
+        }
+
         public static string GetLanguage()
         {
             return Application.systemLanguage.ToString();
