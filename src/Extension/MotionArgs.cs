@@ -7,9 +7,9 @@ namespace Extension
     /// </summary>
     public class MotionArgs
     {
-        public Vector3 IsPDrQwcE;
-        public float viVguyGrM;
-        public int ShJDAuaBTKkg;
-        public float HFwrkWdbB;
+        public Vector3 position;
+        public float duration;
+        public int ease;
+        public float delay;
     }
 }

@@ -175,9 +175,9 @@ namespace Extension
 
         public static void MoveLocalToWithArgs(GameObject go, MotionArgs args, LuaInterface.LuaFunction func)
         {
-            Tweener tween = go.transform.DOLocalMove(args.IsPDrQwcE, args.viVguyGrM);
-            tween.SetEase((Ease)args.ShJDAuaBTKkg);
-            tween.SetDelay(args.HFwrkWdbB);
+            Tweener tween = go.transform.DOLocalMove(args.position, args.duration);
+            tween.SetEase((Ease)args.ease);
+            tween.SetDelay(args.delay);
             if (func != null)
             {
                 tween.OnComplete(func.CallOnce);
@@ -246,9 +246,9 @@ namespace Extension
 
         public static void ScaleToWithVectorArgs(GameObject go, Vector3 scale, MotionArgs args, LuaInterface.LuaFunction func)
         {
-            Tweener tween = go.transform.DOScale(scale, args.viVguyGrM);
-            tween.SetEase((Ease)args.ShJDAuaBTKkg);
-            tween.SetDelay(args.HFwrkWdbB);
+            Tweener tween = go.transform.DOScale(scale, args.duration);
+            tween.SetEase((Ease)args.ease);
+            tween.SetDelay(args.delay);
             if (func != null)
             {
                 tween.OnComplete(func.CallOnce);
@@ -257,9 +257,9 @@ namespace Extension
 
         public static void ScaleToWithArgs(GameObject go, float scale, MotionArgs args, LuaInterface.LuaFunction func)
         {
-            Tweener tween = go.transform.DOScale(scale, args.viVguyGrM);
-            tween.SetEase((Ease)args.ShJDAuaBTKkg);
-            tween.SetDelay(args.HFwrkWdbB);
+            Tweener tween = go.transform.DOScale(scale, args.duration);
+            tween.SetEase((Ease)args.ease);
+            tween.SetDelay(args.delay);
             if (func != null)
             {
                 tween.OnComplete(func.CallOnce);

@@ -19,7 +19,7 @@ namespace Game.Tests
             StartApp();
             var done = Manager<Framework.LuaManager>().DoString<LuaFunction>("return function() XDebug.Log('moved') end");
             var go = new GameObject("Ball");
-            var args = new MotionArgs { IsPDrQwcE = new Vector3(100, 0, 0), viVguyGrM = 0.5f, ShJDAuaBTKkg = 1, HFwrkWdbB = 0.25f };
+            var args = new MotionArgs { position = new Vector3(100, 0, 0), duration = 0.5f, ease = 1, delay = 0.25f };
 
             TweenHelper.MoveLocalToWithArgs(go, args, done);
             EngineLoop.Run(0.2f);
