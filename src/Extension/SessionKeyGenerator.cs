@@ -9,12 +9,12 @@ namespace Extension
     {
         private static readonly SessionKeyGenerator instance_ = new SessionKeyGenerator();
 
-        public static SessionKeyGenerator fcBHTSzc()
+        public static SessionKeyGenerator GetInstance()
         {
             return instance_;
         }
 
-        public void YLzjsxUvHa(string key)
+        public void PlayEffect(string key)
         {
             AppSystem.Instance.GetManager<SoundManager>().PlayEffect(key);
         }

@@ -476,7 +476,7 @@ namespace Extension
             var dragon = go.GetComponent<DragonBones.UnityArmatureComponent>();
             if(dragon != null)
             {
-                dragon.animation.FhQya(animation, -1);
+                dragon.animation.Play(animation, -1);
             }
         }
 
@@ -815,7 +815,7 @@ namespace Extension
             var tweener = target.transform.DOMove(to, 1);
             tweener.OnComplete(() =>
             {
-                SessionKeyGenerator.fcBHTSzc().YLzjsxUvHa($"snd_prop_{prefix}");
+                SessionKeyGenerator.GetInstance().PlayEffect($"snd_prop_{prefix}");
                 PlaySpriteAnimationWithCallback(target, func);
                 // The flower also starts a child particle effect when it lands, if one exists.
                 if (prefix.StartsWith("flower"))
@@ -899,7 +899,7 @@ namespace Extension
                 tarAnim.maxFrame = 0;
                 tarAnim.Index = 0;
                 tarAnim.loop = false;
-                SessionKeyGenerator.fcBHTSzc().YLzjsxUvHa($"snd_prop_{prefix}");
+                SessionKeyGenerator.GetInstance().PlayEffect($"snd_prop_{prefix}");
                 PlaySpriteAnimationWithCallback(target, func);
             });
         }
@@ -933,7 +933,7 @@ namespace Extension
             tarAnim.framesPerSecond = 8;
             tweener.OnComplete(() =>
             {
-                SessionKeyGenerator.fcBHTSzc().YLzjsxUvHa($"snd_prop_{prefix}");
+                SessionKeyGenerator.GetInstance().PlayEffect($"snd_prop_{prefix}");
                 PlaySpriteAnimationWithCallback(target, func);
             });
         }

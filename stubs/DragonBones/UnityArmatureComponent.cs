@@ -15,7 +15,7 @@ namespace DragonBones
         public int playTimes;
 
         // Plays an animation playTimes times (the game passes -1 to loop); here it is only recorded.
-        public void FhQya(string animationName, int playTimes)
+        public void Play(string animationName, int playTimes)
         {
             lastAnimationName = animationName;
             this.playTimes = playTimes;
