@@ -32,7 +32,7 @@ namespace Framework
             }
         }
 
-        public void Close2()
+        public void Close()
         {
             if (writer != null) writer.Close();
             if (reader != null) reader.Close();

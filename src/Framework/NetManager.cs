@@ -124,7 +124,7 @@ namespace Framework
                 socket_.Send(buffer.ToArray());
                 // The buffer is closed after its bytes are sent, so the caller must not reuse it;
                 // with no socket it is left open.
-                buffer.Close2();
+                buffer.Close();
             }
         }
 
