@@ -11,7 +11,7 @@ class UIDragSlotBar : UIBaseDrag
 	public delegate void OnDragToStart(bool isStart);
 	private Vector3 startPos;
 	private Vector3 nowPos;
-	private UISprite sptite;
+	private UISprite sprite;
 	
 	private OnDragToStart _callback = null;
 	private int spriteIndex = 1;
@@ -26,7 +26,7 @@ class UIDragSlotBar : UIBaseDrag
         if (cmp == null)
             cmp = go.AddComponent<UIDragSlotBar>();
 
-        cmp.sptite = go.GetComponent<UISprite>();
+        cmp.sprite = go.GetComponent<UISprite>();
         cmp._callback = callback;
     }
 	
@@ -50,7 +50,7 @@ class UIDragSlotBar : UIBaseDrag
 				// ceil(2.5) = frame 3.
 				spriteIndex = (int)Mathf.Ceil(offset/perOffset);
 				spriteIndex = spriteIndex>maxFrame ?maxFrame :spriteIndex;
-				sptite.spriteName = "bar_"+spriteIndex.ToString("D2");
+				sprite.spriteName = "bar_"+spriteIndex.ToString("D2");
 			}
 		}else{
 			OnDragEnd();
@@ -82,7 +82,7 @@ class UIDragSlotBar : UIBaseDrag
 		while(spriteIndex>1){
 			yield return new  WaitForSeconds(0.02f);
 			spriteIndex--;
-			sptite.spriteName = "bar_"+spriteIndex.ToString("D2");
+			sprite.spriteName = "bar_"+spriteIndex.ToString("D2");
 		}
 	}
 

@@ -79,8 +79,8 @@ class UIDragSwapItem : MonoBehaviour
             SwapCell(cell, tmpCell);
         }else {
             tmpCell = cell;
-            var pos = tmpCell.transform.GetSiblingIndex();
-            if(_callback != null) _callback.Call(0, -1, pos);
+            var index = tmpCell.transform.GetSiblingIndex();
+            if(_callback != null) _callback.Call(0, -1, index);
         }
     }
 	

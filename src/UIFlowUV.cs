@@ -108,9 +108,9 @@ public class UIFlowUV : MonoBehaviour
         if (nowDelta < uvDuration || (playInteval <= 0f && isLoop))
         {
             
-            var temp = animationCurve.Evaluate(nowDelta / uvDuration % 1f);
+            var curveValue = animationCurve.Evaluate(nowDelta / uvDuration % 1f);
 
-            uvOffset = uvStart + temp * (uvEnd - uvStart);
+            uvOffset = uvStart + curveValue * (uvEnd - uvStart);
             mat.SetFloat("_FlowUVOffset", uvOffset);
 
 

@@ -10,8 +10,8 @@ public class UIProgressFillAmount : MonoBehaviour
 {
     public bool isAlwaysForward = false; // 如果总是向前移动 则是fromValue和toValue各围绕边缘各走一半
 
-    private float duration = 1f;
-    private float maxDuration = 0f;
+    private float elapsed = 1f;
+    private float duration = 0f;
     private float toValue;
     private float fromValue;
     private UIProgressBar progress;
@@ -26,8 +26,8 @@ public class UIProgressFillAmount : MonoBehaviour
     public void Play(float time,float toValue, bool isBegin)
     {
         enabled = true;
-        duration = 0;
-        maxDuration = time;
+        elapsed = 0;
+        duration = time;
         // Without isBegin the tween continues from the bar's current value.
         if(isBegin)
             fromValue = 0f;
@@ -45,8 +45,8 @@ public class UIProgressFillAmount : MonoBehaviour
     {
         fromValue = 0f;
         toValue = 0f;
-        maxDuration = 0f;
         duration = 0f;
+        elapsed = 0f;
         func = null;
     }
 
@@ -57,19 +57,17 @@ public class UIProgressFillAmount : MonoBehaviour
 
     void Update()
     {
-        duration += Time.deltaTime;
-        if (duration < maxDuration && fromValue != toValue)
+        elapsed += Time.deltaTime;
+        if (elapsed < duration && fromValue != toValue)
         {
             if (isAlwaysForward && toValue < fromValue)
             {
                 // Wraps past full: from 0.8 to 0.2 travels 0.4 through 1.0, back to 0.
-                var temp = (((1f - fromValue) + toValue) * ((float)duration / maxDuration) + fromValue) % 1F;
-                progress.value = temp;
+                progress.value = (((1f - fromValue) + toValue) * (elapsed / duration) + fromValue) % 1F;
             }
             else
             {
-                var temp = ((toValue - fromValue) * ((float)duration / maxDuration) + fromValue);
-                progress.value = temp;
+                progress.value = ((toValue - fromValue) * (elapsed / duration) + fromValue);
             }
         }
         else
@@ -78,7 +76,7 @@ public class UIProgressFillAmount : MonoBehaviour
             // callback still fires.
             fromValue = toValue;
             progress.value = fromValue;
-            duration = 0;
+            elapsed = 0;
 
             if(func != null)
                 func.Call();

@@ -81,20 +81,20 @@ public class UIRollingSwapScroll : MonoBehaviour
 	/// 更新节点信息
     public void UpdateItems()
     {
-        int numItems;
+        int itemIndex;
         for (int i = 0; i < childCount; i++)
         {
             Transform t = mChildren[i];
-            if (int.TryParse(t.name, out numItems))
+            if (int.TryParse(t.name, out itemIndex))
             {
-                UpdateItem(t, numItems);
+                UpdateItem(t, itemIndex);
             }
         }
     }
 
     private void OnMove(UIPanel panel)
     {
-		int itemnum ;
+		int itemIndex ;
         for (int i = 0; i < childCount; i++)
         {
             Transform t = mChildren[i];
@@ -103,13 +103,13 @@ public class UIRollingSwapScroll : MonoBehaviour
             {
                 // Shifts by childCount rows, so the child keeps its place in the cycle; e.g. with
                 // 5 children, item 7 becomes 2.
-                itemnum = int.Parse(t.name) - childCount;
-                SetItemPosition(t, itemnum);
+                itemIndex = int.Parse(t.name) - childCount;
+                SetItemPosition(t, itemIndex);
             }
             else if (position > extents) // 往下滑动
             {
-                itemnum = int.Parse(t.name) + childCount;
-                SetItemPosition(t, itemnum);
+                itemIndex = int.Parse(t.name) + childCount;
+                SetItemPosition(t, itemIndex);
             }
         }
     }

@@ -41,7 +41,7 @@ public class UISliderRange : MonoBehaviour
     private LuaFunction func = null;
 
     /** 滑块 */
-    private UISlider silder;
+    private UISlider slider;
 
     /** 最大加注动画 */
     public bool bPlayingMaxAnima = true;
@@ -57,8 +57,8 @@ public class UISliderRange : MonoBehaviour
             goValue = lbValue.gameObject;
         }
 
-        silder = GetComponent<UISlider>();
-        EventDelegate.Add(silder.onChange, OnValueChanged);
+        slider = GetComponent<UISlider>();
+        EventDelegate.Add(slider.onChange, OnValueChanged);
     }
 
     /**
@@ -79,12 +79,12 @@ public class UISliderRange : MonoBehaviour
         // Step count is range/minPerMoney plus one for the zero stop, capped at MaxScale. Example:
         // range 2000, minPerMoney 100 gives 21 steps; range 100000 caps at 51. A minPerMoney of
         // zero makes the division infinite, so the cap applies.
-        silder.numberOfSteps = (int)Mathf.Min(
+        slider.numberOfSteps = (int)Mathf.Min(
                 Mathf.Ceil((((float)rangeValue) / minPerMoney) + 1),
                 MaxScale);
 
         // 使用区间内返回值从0开始
-        silder.value = 0;
+        slider.value = 0;
         UpdateView();
     }
 
@@ -147,7 +147,7 @@ public class UISliderRange : MonoBehaviour
 
         // Maps slider position onto chip indices: with 6 chips and value 0.5 the lit chip is index
         // 2, since the cast truncates.
-        int play_index = (int)(silder.value * (transChips.Length - 1));
+        int play_index = (int)(slider.value * (transChips.Length - 1));
 
         for (int i = 0; i < transChips.Length; i++)
         {
@@ -195,7 +195,7 @@ public class UISliderRange : MonoBehaviour
 
     public long GetValue()
     {
-        float scaleValue = silder.value; 
+        float scaleValue = slider.value; 
         if (scaleValue >= 1)
         {
             return maxValue;
@@ -206,7 +206,7 @@ public class UISliderRange : MonoBehaviour
         }
 
         // 目前从0的位置开始
-        int index = (int)Mathf.Ceil(scaleValue * (silder.numberOfSteps - 1));
+        int index = (int)Mathf.Ceil(scaleValue * (slider.numberOfSteps - 1));
 
         // 区间内的值小于配置
         if (this.rangeValue <= this.minPerMoney * SplitScale[0])

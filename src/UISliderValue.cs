@@ -35,12 +35,12 @@ public class UISliderValue : MonoBehaviour
 	private LuaFunction func = null;
 
 	/** 滑块 */
-	private UISlider silder;
+	private UISlider slider;
 
 	void Awake()
 	{
-		silder = GetComponent<UISlider>();
-		EventDelegate.Add(silder.onChange, OnValueChanged);
+		slider = GetComponent<UISlider>();
+		EventDelegate.Add(slider.onChange, OnValueChanged);
 	}
 
 	/**
@@ -72,29 +72,29 @@ public class UISliderValue : MonoBehaviour
 		
 		// Caps the slider so the thumb cannot go past range: (range-min)/(max-min). Example: min
 		// 500, max 10500, range 5500 gives 0.5. This divides by zero when max equals min.
-		silder.maxValue = ((float)(range - min)) / (max - min);
+		slider.maxValue = ((float)(range - min)) / (max - min);
 		// Starts just above 0 so the initial value is not taken by the scale<=0 early return.
-		silder.value = 0.00001f;
+		slider.value = 0.00001f;
 		
 		UpdateView();
 	}
 
 	public void SetValue(long value)
 	{
-		silder.value = ((float)(value - min)) / (max - min);
+		slider.value = ((float)(value - min)) / (max - min);
 		UpdateView();
 	}
 	
 	public long GetValue()
 	{
-		float v = Mathf.Min(silder.value, 1);
+		float v = Mathf.Min(slider.value, 1);
 		if(_type == 0)
 		{
 			return GetBuyingValue(min, max, v, range);
 		}
 		else
 		{
-			return GetBetingValue(min, max, v);
+			return GetBettingValue(min, max, v);
 		}
 	}
 
@@ -142,13 +142,13 @@ public class UISliderValue : MonoBehaviour
 		}
 		// Lua is notified only when the thumb sits exactly at the end, passing whether the range
 		// cap was reached.
-		if(func != null && silder.value == 1)
+		if(func != null && slider.value == 1)
 		{
 			func.Call(money >= range);
 		}
 	}
 
-	private long GetBetingValue(long min_money, long max_money, double scale_value)
+	private long GetBettingValue(long min_money, long max_money, double scale_value)
 	{
 		if(scale_value >= 1)
 		{
@@ -161,18 +161,18 @@ public class UISliderValue : MonoBehaviour
 
 		// Uses at most 20 slices, each at least 500. Example: span 3000 gives 6 slices of 500,
 		// while span 100000 gives 20 slices of 5000.
-		long splice_count = Math.Min((max_money - min_money) / min_per_money, max_per_scale);
+		long slice_count = Math.Min((max_money - min_money) / min_per_money, max_per_scale);
 		long scale_money = min_per_money;
-		if(splice_count > 0)
+		if(slice_count > 0)
 		{
-			scale_money = (max_money - min_money) / splice_count;
+			scale_money = (max_money - min_money) / slice_count;
 		}
 		// 处理数据
 		scale_money = scale_money / min_per_money * min_per_money;
-		splice_count = (max_money - min_money) / scale_money;
+		slice_count = (max_money - min_money) / scale_money;
 
-		double mod = 1.0 / splice_count;
-		long sel_scale = (long)(scale_value / mod);
+		double slice_width = 1.0 / slice_count;
+		long sel_scale = (long)(scale_value / slice_width);
 		long value = sel_scale * scale_money + min_money;
 
 		return Math.Min(value, max_money);
@@ -188,13 +188,13 @@ public class UISliderValue : MonoBehaviour
 		{
 			return Math.Min(min_money, user_max_money);
 		}
-		long splice_count = (max_money - min_money) / min_money;
+		long slice_count = (max_money - min_money) / min_money;
 		long scale_money = min_money;
 
-		double mod = 1.0 / splice_count;
+		double slice_width = 1.0 / slice_count;
 		// The +1 makes any position above 0 at least one step over min. Example: min 1000, max
 		// 5000 gives 4 slices, and v 0.1 gives 2000.
-		long sel_scale = (long)(scale_value / mod) + 1;
+		long sel_scale = (long)(scale_value / slice_width) + 1;
 		long value = sel_scale * scale_money + min_money;
 
 		return Math.Min(Math.Min(value, max_money), user_max_money);

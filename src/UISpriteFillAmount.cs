@@ -7,7 +7,7 @@ public class UISpriteFillAmount : MonoBehaviour
 {
     private UISprite uiSprite;  //进度条sprite
     private float value;        //填充值
-    private float rate;         //累计时间
+    private float elapsed;      //累计时间
     private float duration = 1; //实际动画播放时间 default:1s
     void Awake()
     {
@@ -22,7 +22,7 @@ public class UISpriteFillAmount : MonoBehaviour
     public void StartFillAmountAnim(float minValue, float time)
     {
         duration = time;
-        rate = 0;
+        elapsed = 0;
         //如果当前进度条状态已完成则从头开始
         if (minValue < 1)
             value = minValue;
@@ -34,7 +34,7 @@ public class UISpriteFillAmount : MonoBehaviour
         //如果进度条当前进度未完成
         if (value < 1)
         {
-            rate += Time.deltaTime; //累计时间
+            elapsed += Time.deltaTime; //累计时间
             value += Time.deltaTime / duration;    //以时间计数进度条进度
             uiSprite.fillAmount = value;
         }

@@ -80,12 +80,12 @@ public class UITextureLoader : MonoBehaviour
     {
         // This must be checked before the Add below. Otherwise every url would look already in
         // flight and nothing would be requested.
-        bool readyLoad = listLoader.Exists((LoadData data) => { return data.url == url; });
+        bool alreadyLoading = listLoader.Exists((LoadData data) => { return data.url == url; });
         if (!string.IsNullOrEmpty(url) && !listLoader.Exists((LoadData data) => { return data.loader == loader; }))
         {
             listLoader.Add(new LoadData(url, loader));
         }
-        if (!readyLoad)
+        if (!alreadyLoading)
         {
             LoadTexture(url, loader, true);
         }

@@ -4,7 +4,7 @@ using UnityEngine;
 public class UITweenFixedRotation : MonoBehaviour
 {
     public float duration;                          //每次旋转间隔（时长）
-    private float deltaTime = 0.0f;                 //当前进度
+    private float elapsed = 0.0f;                   //当前进度
     public Vector3 perRotation = Vector3.zero;      //每次旋转幅度
     /// <summary>
     /// The rotation is accumulated from zero, which replaces whatever rotation the transform
@@ -14,14 +14,14 @@ public class UITweenFixedRotation : MonoBehaviour
 
     void Update()
     {
-        deltaTime += Time.deltaTime;
+        elapsed += Time.deltaTime;
         // The rotation jumps once per interval rather than turning smoothly. The leftover time is
         // discarded on each reset.
-        if (deltaTime > duration)
+        if (elapsed > duration)
         {
             nowRotation += perRotation;
             transform.localEulerAngles = nowRotation;
-            deltaTime = 0.0f;
+            elapsed = 0.0f;
         }
     }
 
