@@ -94,7 +94,7 @@ public class UIDebugView : MonoBehaviour
 
     #region Network
 
-    private Vector2[] networkScrols = new Vector2[4];
+    private Vector2[] networkScrolls = new Vector2[4];
     private LogData[] networkLogs = new LogData[4];
 
     #endregion
@@ -208,7 +208,7 @@ public class UIDebugView : MonoBehaviour
         if (type == LogType.Assert || type == LogType.Exception || type == LogType.Error)
         {
             logData.logLevel = (int)LogLevel.Error;
-            logCounts[(int) logData.logLevel]++;
+            logCounts[logData.logLevel]++;
             EnqueueMsg(condition, "E");
             if (!isExpand)
             {
@@ -219,13 +219,13 @@ public class UIDebugView : MonoBehaviour
         else if (type == LogType.Warning)
         {
             logData.logLevel = (int)LogLevel.Warning;
-            logCounts[(int) logData.logLevel]++;
+            logCounts[logData.logLevel]++;
             EnqueueMsg(condition, "W");
         }
         else if (type == LogType.Log)
         {
             logData.logLevel = (int)LogLevel.Info;
-            logCounts[(int) logData.logLevel]++;
+            logCounts[logData.logLevel]++;
             EnqueueMsg(condition, "D");
         }
 
@@ -409,8 +409,8 @@ public class UIDebugView : MonoBehaviour
             for (int i = startIndex, endIndex = Mathf.Clamp(currentPage * LOG_PAGE_SIZE, startIndex, logDatas.Count); i < endIndex; i++)
             {
                 LogData log = logDatas[i];
-                bool isShow = showTypes[(int)log.logLevel];
-                Color logColor = LOG_COLORS[(int)log.logLevel];
+                bool isShow = showTypes[log.logLevel];
+                Color logColor = LOG_COLORS[log.logLevel];
                 if (isShow)
                 {
                     GUILayout.BeginHorizontal();
@@ -599,7 +599,7 @@ public class UIDebugView : MonoBehaviour
 
     private void DrawNetworkLog(int index)
     {
-        networkScrols[index] = GUILayout.BeginScrollView(networkScrols[index], "Box", 
+        networkScrolls[index] = GUILayout.BeginScrollView(networkScrolls[index], "Box", 
             GUILayout.Width((expandRect.width - 40) / 2), GUILayout.Height((expandRect.height - BTN_GROUP_HEIGHT - 40) / 2));
         if(networkLogs[index] != null)
         {

@@ -197,10 +197,10 @@ namespace Extension
 
         public static void SetBoxColliderEnabled(UnityEngine.GameObject go, bool enable)
         {
-            UnityEngine.BoxCollider mono = go.GetComponent<UnityEngine.BoxCollider>();
-            if (mono != null)
+            UnityEngine.BoxCollider collider = go.GetComponent<UnityEngine.BoxCollider>();
+            if (collider != null)
             {
-                mono.enabled = enable;
+                collider.enabled = enable;
             }
         }
 
@@ -771,31 +771,31 @@ namespace Extension
         // 设置输入
         public static void SetInputValue(UnityEngine.GameObject go, string text)
         {
-            UIInput lab = go.GetComponent<UIInput>();
-            lab.value = text;
+            UIInput input = go.GetComponent<UIInput>();
+            input.value = text;
         }
 
         // 获取输入
         public static string GetInputValue(UnityEngine.GameObject go)
         {
-            UIInput lab = go.GetComponent<UIInput>();
-            return lab.value;
+            UIInput input = go.GetComponent<UIInput>();
+            return input.value;
         }
 
         // 设置缺省文字
         public static void SetInputDefaultText(UnityEngine.GameObject go, string text)
         {
-            UIInput lab = go.GetComponent<UIInput>();
-            lab.defaultText = text;
+            UIInput input = go.GetComponent<UIInput>();
+            input.defaultText = text;
         }
 
         // 获取缺省文字
         public static string GetInputDefaultText(UnityEngine.GameObject go)
         {
-            UIInput lab = go.GetComponent<UIInput>();
-            if (lab != null)
+            UIInput input = go.GetComponent<UIInput>();
+            if (input != null)
             {
-                return lab.defaultText;
+                return input.defaultText;
             }
             // Returns an empty string rather than null when there is no UIInput.
             return string.Empty;
@@ -1062,12 +1062,12 @@ namespace Extension
             UIScrollView scroller = go.GetComponent<UIScrollView>();
             if (scroller != null)
             {
-                UIWidget.Pivot pivt = scroller.contentPivot;
+                UIWidget.Pivot pivot = scroller.contentPivot;
                 // Swaps in a top pivot only for this reset and restores the caller's pivot
                 // afterwards, so later plain resets keep the configured alignment.
                 scroller.contentPivot = UIWidget.Pivot.Top;
                 scroller.ResetPosition();
-                scroller.contentPivot = pivt;
+                scroller.contentPivot = pivot;
             }
         }
 
@@ -1079,10 +1079,10 @@ namespace Extension
             UIScrollView scroller = go.GetComponent<UIScrollView>();
             if (scroller != null)
             {
-                UIWidget.Pivot pivt = scroller.contentPivot;
+                UIWidget.Pivot pivot = scroller.contentPivot;
                 scroller.contentPivot = UIWidget.Pivot.Bottom;
                 scroller.ResetPosition();
-                scroller.contentPivot = pivt;
+                scroller.contentPivot = pivot;
             }
         }
 
@@ -1092,12 +1092,12 @@ namespace Extension
             UIScrollView scroller = go.GetComponent<UIScrollView>();
             if (scroller != null)
             {
-                UIWidget.Pivot pivt = scroller.contentPivot;
+                UIWidget.Pivot pivot = scroller.contentPivot;
                 // The int must match a UIWidget.Pivot value. The original pivot is restored after
                 // the reset, so only this one reset uses the requested alignment.
                 scroller.contentPivot = (UIWidget.Pivot)pivotEnum;
                 scroller.ResetPosition();
-                scroller.contentPivot = pivt;
+                scroller.contentPivot = pivot;
             }
         }
 

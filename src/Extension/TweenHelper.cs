@@ -303,8 +303,8 @@ namespace Extension
         /// </summary>
         public static void TweenWidgetColor(GameObject go, float duration, Color color)
         {
-            var widet = go.GetComponent<UIWidget>();
-            DOTween.To(() => widet.color, a => widet.color = a, color, duration);
+            var widget = go.GetComponent<UIWidget>();
+            DOTween.To(() => widget.color, a => widget.color = a, color, duration);
         }
 
         /// <summary>
@@ -1018,8 +1018,7 @@ namespace Extension
             Vector3[] model = new Vector3[n-1];
             for (int i = 0; i < n - 1; i++)
             {
-                    Vector3 flag = (1 - t) * p[i] + t * p[i + 1];
-                    model[i] = flag;
+                    model[i] = (1 - t) * p[i] + t * p[i + 1];
             }
             return EvaluateBezier(model, t);
         }
