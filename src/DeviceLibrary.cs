@@ -66,8 +66,8 @@ public class DeviceLibrary
 			// Calling with any argument raises a Lua error, so scripts must call this with no
 			// arguments.
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			string into_r = Extension.DeviceInfo.GetDeviceUuid();
-			LuaInterface.LuaDLL.lua_pushstring(L, into_r);
+			string result = Extension.DeviceInfo.GetDeviceUuid();
+			LuaInterface.LuaDLL.lua_pushstring(L, result);
 			
 			// One result, the string pushed just before.
 			return 1;
@@ -86,8 +86,8 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			string into_r = Extension.DeviceInfo.GetDeviceUdid();
-			LuaInterface.LuaDLL.lua_pushstring(L, into_r);
+			string result = Extension.DeviceInfo.GetDeviceUdid();
+			LuaInterface.LuaDLL.lua_pushstring(L, result);
 			
 			return 1;
 		}
@@ -103,8 +103,8 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			string into_r = Extension.DeviceInfo.GetImsi();
-			LuaInterface.LuaDLL.lua_pushstring(L, into_r);
+			string result = Extension.DeviceInfo.GetImsi();
+			LuaInterface.LuaDLL.lua_pushstring(L, result);
 			
 			return 1;
 		}
@@ -145,8 +145,8 @@ public class DeviceLibrary
 			string arg0 = LuaInterface.ToLua.CheckString(L, 1);
 			// A single string key is required, and the pushed result is whatever string the
 			// preference lookup returns for it.
-			string into_r = Extension.DeviceInfo.GetPlayerPref(arg0);
-			LuaInterface.LuaDLL.lua_pushstring(L, into_r);
+			string result = Extension.DeviceInfo.GetPlayerPref(arg0);
+			LuaInterface.LuaDLL.lua_pushstring(L, result);
 			
 			return 1;
 		}
@@ -180,8 +180,8 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			string into_r = Extension.DeviceInfo.GetDeviceModel();
-			LuaInterface.LuaDLL.lua_pushstring(L, into_r);
+			string result = Extension.DeviceInfo.GetDeviceModel();
+			LuaInterface.LuaDLL.lua_pushstring(L, result);
 			
 			return 1;
 		}
@@ -197,8 +197,8 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			string into_r = Extension.DeviceInfo.GetOperatingSystem();
-			LuaInterface.LuaDLL.lua_pushstring(L, into_r);
+			string result = Extension.DeviceInfo.GetOperatingSystem();
+			LuaInterface.LuaDLL.lua_pushstring(L, result);
 			
 			return 1;
 		}
@@ -214,8 +214,8 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			string into_r = Extension.DeviceInfo.GetPushToken();
-			LuaInterface.LuaDLL.lua_pushstring(L, into_r);
+			string result = Extension.DeviceInfo.GetPushToken();
+			LuaInterface.LuaDLL.lua_pushstring(L, result);
 			
 			return 1;
 		}
@@ -231,9 +231,9 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			int into_r = Extension.DeviceInfo.GetScreenWidth();
+			int result = Extension.DeviceInfo.GetScreenWidth();
 			// Pushed as a Lua integer, so scripts get a whole number without needing to round.
-			LuaInterface.LuaDLL.lua_pushinteger(L, into_r);
+			LuaInterface.LuaDLL.lua_pushinteger(L, result);
 			
 			return 1;
 		}
@@ -249,8 +249,8 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			int into_r = Extension.DeviceInfo.GetScreenHeight();
-			LuaInterface.LuaDLL.lua_pushinteger(L, into_r);
+			int result = Extension.DeviceInfo.GetScreenHeight();
+			LuaInterface.LuaDLL.lua_pushinteger(L, result);
 			
 			return 1;
 		}
@@ -266,8 +266,8 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			int into_r = Extension.DeviceInfo.GetDisplaySystemWidth();
-			LuaInterface.LuaDLL.lua_pushinteger(L, into_r);
+			int result = Extension.DeviceInfo.GetDisplaySystemWidth();
+			LuaInterface.LuaDLL.lua_pushinteger(L, result);
 			
 			return 1;
 		}
@@ -283,8 +283,8 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			int into_r = Extension.DeviceInfo.GetDisplaySystemHeight();
-			LuaInterface.LuaDLL.lua_pushinteger(L, into_r);
+			int result = Extension.DeviceInfo.GetDisplaySystemHeight();
+			LuaInterface.LuaDLL.lua_pushinteger(L, result);
 			
 			return 1;
 		}
@@ -302,8 +302,8 @@ public class DeviceLibrary
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
 			// The pushed value is the integer form of the reachability state, so scripts compare
 			// numbers, not names.
-			int into_r = Extension.DeviceInfo.GetInternetReachability();
-			LuaInterface.LuaDLL.lua_pushinteger(L, into_r);
+			int result = Extension.DeviceInfo.GetInternetReachability();
+			LuaInterface.LuaDLL.lua_pushinteger(L, result);
 			
 			return 1;
 		}
@@ -319,8 +319,8 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			string into_r = Extension.DeviceInfo.GetLanguageCode();
-			LuaInterface.LuaDLL.lua_pushstring(L, into_r);
+			string result = Extension.DeviceInfo.GetLanguageCode();
+			LuaInterface.LuaDLL.lua_pushstring(L, result);
 			
 			return 1;
 		}
@@ -337,8 +337,8 @@ public class DeviceLibrary
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
 			// This value is pushed as an integer, while GetLanguageName pushes a string.
-			int into_r = Extension.DeviceInfo.GetSystemLanguage();
-			LuaInterface.LuaDLL.lua_pushinteger(L, into_r);
+			int result = Extension.DeviceInfo.GetSystemLanguage();
+			LuaInterface.LuaDLL.lua_pushinteger(L, result);
 			
 			return 1;
 		}
@@ -354,9 +354,9 @@ public class DeviceLibrary
 		try
 		{
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
-			bool into_r = Extension.DeviceInfo.IsReachableViaLan();
+			bool result = Extension.DeviceInfo.IsReachableViaLan();
 			// Pushed as a Lua boolean, so scripts can test the result directly.
-			LuaInterface.LuaDLL.lua_pushboolean(L, into_r);
+			LuaInterface.LuaDLL.lua_pushboolean(L, result);
 			
 			return 1;
 		}
@@ -409,8 +409,8 @@ public class DeviceLibrary
 			LuaInterface.ToLua.CheckArgsCount(L, 0);
 			// Returns an integer code, so it does not mirror the boolean taken by
 			// SetScreenOrientation.
-			int into_r = Extension.DeviceInfo.GetScreenOrientation();
-			LuaInterface.LuaDLL.lua_pushinteger(L, into_r);
+			int result = Extension.DeviceInfo.GetScreenOrientation();
+			LuaInterface.LuaDLL.lua_pushinteger(L, result);
 			
 			return 1;
 		}

@@ -102,77 +102,52 @@ namespace Game.Engine {
             LogicalBall _ball = logicball;
             CollisionData _data = null;
             double _time;
-            Number2D _hole;
+            Number2D _corner;
             int i;
             int _length;
             double _tmpTime = time;
-            double _lineMinX = 0;
-            double _lineMaxX = 0;
-            double _lineMinY = 0;
-            double _lineMaxY = 0;
-            _length = 0;
-            if (_ball.velocity.x > 0) {
-                _lineMinX = _ball.position.x;
-                _lineMaxX = _ball.position.x + _ball.velocity.x * time;
-            }
-            else {
-                _lineMinX = _ball.position.x + _ball.velocity.x * time;
-                _lineMaxX = _ball.position.x;
-            }
-            if (_ball.velocity.y > 0) {
-                _lineMinY = _ball.position.y;
-                _lineMaxY = _ball.position.y + _ball.velocity.y;
-            }
-            else {
-                _lineMinY = _ball.position.y + _ball.velocity.y;
-                _lineMaxY = _ball.position.y;
-            }
-
-            int _apartDistance = (int)(_ball.radius + 2);
             i = 0;
             _length = _vertex.Count;
             for (; i < _length; i++) {
                 Number2D _sVertex = (Number2D)_vertex[i];
                 Number2D _eVertex = (Number2D)_vertex[(i + 1) % _length];
-                //球缓冲点
-                double _ballRadius = _ball.radius;
                 // _tmpTime shrinks with each hit found, so later tests only accept earlier hits.
                 // On a tie, the hit found first is kept.
                 _time = Collision.ballLineCollisionTime(_ball, _sVertex, _eVertex, _tmpTime);
                 if (_time < _tmpTime) {
                     // ballB -1 marks a cushion hit, and x,y carry the edge direction used as the
                     // bounce angle.
-                    _data = new CollisionData((int)_ball.number, -1, _time, _ball.velocity.modulo, _eVertex.x - _sVertex.x, _eVertex.y - _sVertex.y);
+                    _data = new CollisionData(_ball.number, -1, _time, _ball.velocity.modulo, _eVertex.x - _sVertex.x, _eVertex.y - _sVertex.y);
                     _tmpTime = _time;
                 }
-                _hole = _vertex[i] as Number2D;
-                _time = Collision.ballPointCollisionTime(_ball, _hole, _tmpTime);
+                _corner = _vertex[i] as Number2D;
+                _time = Collision.ballPointCollisionTime(_ball, _corner, _tmpTime);
                 if (_time < _tmpTime) {
-                    double _xDistance = _ball.position.x + _ball.velocity.x * _time - _hole.x;
-                    double _yDistance = _hole.y - (_ball.position.y + _ball.velocity.y * _time);
-                    // x,y are (hole.y - ball.y, ball.x - hole.x) at the contact point, which is
+                    double _xDistance = _ball.position.x + _ball.velocity.x * _time - _corner.x;
+                    double _yDistance = _corner.y - (_ball.position.y + _ball.velocity.y * _time);
+                    // x,y are (corner.y - ball.y, ball.x - corner.x) at the contact point, which is
                     // perpendicular to the corner-to-ball vector. The corner is therefore bounced
                     // off like a cushion lying along its tangent.
-                    _data = new CollisionData((int)_ball.number, -1, _time, _ball.velocity.modulo, _yDistance, _xDistance);
+                    _data = new CollisionData(_ball.number, -1, _time, _ball.velocity.modulo, _yDistance, _xDistance);
                     _tmpTime = _time;
                 }
             }
             return _data;
         }
 
-        public static void turnCollision(LogicalBall ball, CollisionData point) {
+        public static void turnCollision(LogicalBall ball, CollisionData data) {
             LogicalBall _ball = ball;
-            if (point.ballB == -1) {
+            if (data.ballB == -1) {
                 // The ball reflects about the line whose angle comes from the stored direction.
-                Collision.ballLineCollision(_ball, Collision.getAngle(point.x, point.y));
-                collistionCushionList[point.ballA] = point.ballA; //台边
+                Collision.ballLineCollision(_ball, Collision.getAngle(data.x, data.y));
+                collistionCushionList[data.ballA] = data.ballA; //台边
             }
             else {
                 // onTableBalls is indexed by ball number.
-                LogicalBall _tmpball = (LogicalBall)Table.onTableBalls[point.ballB];
+                LogicalBall _tmpball = (LogicalBall)Table.onTableBalls[data.ballB];
                 Collision.ballBallCollision(_ball, _tmpball);
                 if (firstCollistionBall == 0) {
-                    firstCollistionBall = point.ballB;
+                    firstCollistionBall = data.ballB;
                 }
             }
         }

@@ -99,7 +99,7 @@ namespace Game.Engine {
         public static void UpdateAim(float mouseX = 0, float mouseY = 0, double extLen = 0) {
             targetBall.init();
             cueBall.init();
-            int _ex = 0;
+            int guideLength = 0;
             aimBall = null;
             startPos.x = Table.guideBall.position.x;
             startPos.y = Table.guideBall.position.y;
@@ -132,23 +132,23 @@ namespace Game.Engine {
                     double _diff_velx = ball.velocity.x - target.velocity.x;
                     double _diff_vely = ball.velocity.y - target.velocity.y;
                     // Relative speed is taken from the real balls' velocities, not the copies.
-                    _ex = (int)(extLen + 10.0 * System.Math.Max((double)(PER - System.Math.Sqrt(_diff_velx * _diff_velx + _diff_vely * _diff_vely)), 0.0) / PER) + ADD;
-                    data = CollisionEngine.findFirstCollisionTable(targetBall, _ex, double.PositiveInfinity);
+                    guideLength = (int)(extLen + 10.0 * System.Math.Max(PER - System.Math.Sqrt(_diff_velx * _diff_velx + _diff_vely * _diff_vely), 0.0) / PER) + ADD;
+                    data = CollisionEngine.findFirstCollisionTable(targetBall, guideLength, double.PositiveInfinity);
                     // Each guide is cut short at its first table hit when that hit comes before
-                    // _ex.
-                    if (data != null && data.time < _ex) {
+                    // guideLength.
+                    if (data != null && data.time < guideLength) {
                         targetBall.velocity.multiplyEq(data.time);
                     }
                     else {
-                        targetBall.velocity.multiplyEq(_ex);
+                        targetBall.velocity.multiplyEq(guideLength);
                     }
-                    _ex = (int)(extLen + (int)(10.0 * System.Math.Max((double)(PER - System.Math.Sqrt(_diff_velx * _diff_velx + _diff_vely * _diff_vely)), 0.0) / PER)) + ADD;
-                    data = CollisionEngine.findFirstCollisionTable(cueBall, _ex, double.PositiveInfinity);
-                    if (data != null && data.time < _ex) {
+                    guideLength = (int)(extLen + (int)(10.0 * System.Math.Max(PER - System.Math.Sqrt(_diff_velx * _diff_velx + _diff_vely * _diff_vely), 0.0) / PER)) + ADD;
+                    data = CollisionEngine.findFirstCollisionTable(cueBall, guideLength, double.PositiveInfinity);
+                    if (data != null && data.time < guideLength) {
                         cueBall.velocity.multiplyEq(data.time);
                     }
                     else {
-                        cueBall.velocity.multiplyEq(_ex);
+                        cueBall.velocity.multiplyEq(guideLength);
                     }
                     velocityEndPosA.x = endBallPos.x + cueBall.velocity.x;
                     velocityEndPosA.y = endBallPos.y + cueBall.velocity.y;
