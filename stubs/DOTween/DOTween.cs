@@ -110,8 +110,8 @@ namespace DG.Tweening
             {
                 return ease == Ease.INTERNAL_Zero ? 1f : t;
             }
-            int family = ((int)ease - 2) / 3;
-            switch (((int)ease - 2) % 3)
+            int family = ((int)ease - (int)Ease.InSine) / 3;
+            switch (((int)ease - (int)Ease.InSine) % 3)
             {
                 case 0:
                     return In(family, t, false);

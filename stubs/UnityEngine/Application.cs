@@ -49,13 +49,13 @@ namespace UnityEngine
 
         internal static void Raise(string condition, string stackTrace, LogType type) => logMessageReceived?.Invoke(condition, stackTrace, type);
 
-        static string dataPath;
+        static string persistentPath;
 
         // Settable in the stand-in, for the host and tests.
         public static string persistentDataPath
         {
-            get { return dataPath ?? (dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local/share/unity-standin", productName)); }
-            set { dataPath = value; }
+            get { return persistentPath ?? (persistentPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".local/share/unity-standin", productName)); }
+            set { persistentPath = value; }
         }
 
         public static string streamingAssetsPath => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");

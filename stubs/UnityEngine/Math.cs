@@ -99,11 +99,11 @@ namespace UnityEngine
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
 
         // Degrees; as Unity, z is applied first, then x, then y.
-        public static Quaternion Euler(float x, float y, float z) => Axis(0, 1, 0, y) * Axis(1, 0, 0, x) * Axis(0, 0, 1, z);
+        public static Quaternion Euler(float x, float y, float z) => AngleAxis(0, 1, 0, y) * AngleAxis(1, 0, 0, x) * AngleAxis(0, 0, 1, z);
 
         public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
 
-        static Quaternion Axis(float ax, float ay, float az, float degrees)
+        static Quaternion AngleAxis(float ax, float ay, float az, float degrees)
         {
             double half = degrees * Mathf.Deg2Rad / 2;
             float s = (float)Math.Sin(half);

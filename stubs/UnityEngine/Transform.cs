@@ -36,7 +36,7 @@ namespace UnityEngine
             set { localPosition = p == null ? value : p.InverseTransformPoint(value); }
         }
 
-        // A zero quaternion (as TweenHelper sets) counts as no rotation.
+        // A zero quaternion counts as no rotation.
         public Quaternion rotation
         {
             get { return p == null ? rot : p.rotation * rot; }
