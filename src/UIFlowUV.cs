@@ -126,7 +126,8 @@ public class UIFlowUV : MonoBehaviour
             if (flowUVCallback != null)
                 flowUVCallback();
 
-            if (isLoop)
+            // A stopped sweep's endless elapsed time queues no next loop.
+            if (isLoop && !float.IsPositiveInfinity(nowDelta))
                 Invoke("Play", playInteval);
         }
     }
@@ -151,8 +152,8 @@ public class UIFlowUV : MonoBehaviour
 
     public void Stop()
     {
-        // An endless elapsed time makes the next render end the sweep and fire the callback; the
-        // duration stays for the next Play.
+        // An endless elapsed time makes the next render end the sweep and fire the callback
+        // without looping; the duration stays for the next Play.
         nowTime = float.NegativeInfinity;
         CancelInvoke("Play");
     }

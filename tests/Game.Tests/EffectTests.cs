@@ -88,6 +88,8 @@ namespace Game.Tests
             flow.Stop();
             EngineLoop.Frame();
             Assert.Equal(new[] { 0f, 2f }, new[] { Float(mat, "_IsOpenFlowUV"), sweeps });
+            EngineLoop.Run(0.6f);
+            Assert.Equal(0f, Float(mat, "_IsOpenFlowUV"));
             flow.Play();
             EngineLoop.Run(0.1f);
             Assert.Equal(1f, Float(mat, "_IsOpenFlowUV"));
